@@ -1,0 +1,24 @@
+using Elvavex.Contents;
+using Elvavex.WebModules;
+using Elvavex.LocalizationTools;
+using Elvavex.Helpers;
+using Elvavex.Shop.Models;
+using Elvavex.Sites;
+using Microsoft.AspNetCore.Components;
+using Elvavex.Web.Components;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using System.Diagnostics.CodeAnalysis;
+using Elvavex.Core.Helpers;
+using Elvavex.Web.Services;
+
+namespace Elvavex.Shop.Components;
+
+
+/// <summary>
+/// Stored as integers, so the existing values must not be renumbered.
+/// </summary>
+public enum FilterCalculationMode
+{
+    ShowCounts = 0,
+    CalculateCounts = 1
+}

@@ -1,0 +1,16 @@
+namespace Elvavex.Shop.EventBus;
+
+using Elvavex.Validators;
+
+public class OrderValidateEvent
+{
+	public Models.IOrderModel OrderModel { get; set; }
+
+	/// <summary>
+	/// Carries the order so handlers can add their validation.
+	/// </summary>
+	public OrderValidateEvent(Models.IOrderModel orderModel)
+	{
+		this.OrderModel = orderModel;
+	}
+}

@@ -1,0 +1,17 @@
+using Elvavex.Contents;
+using Elvavex.Localization;
+using Elvavex.WebModules;
+using Elvavex.Web.Models;
+using Elvavex.LocalizationTools;
+using Elvavex.Helpers;
+
+namespace Elvavex.Shop.Models;
+
+/// <summary>
+/// Values 10 and 20 are persisted, so keep them stable.
+/// </summary>
+public enum DiscountCodeType
+{
+    Percentual = 10,
+    Nominal = 20
+}
