@@ -1,11 +1,9 @@
 using System.Collections.Generic;
-using Elvavex.Data;
 using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
 using Elvavex.Shop.Models;
 using Elvavex.Shop.Services;
 using Elvavex.Web.Components;
-using Elvavex.Web.Contents.Managers;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -47,7 +45,7 @@ namespace Elvavex.Shop.Components
                         __builder2.AddAttribute(10, "class", "reset-delivery");
                         // Only clears the chosen delivery; the full option list reappears on the
                         // next render once CurrentDelivery is null.
-                        __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, async delegate
+                        __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, async delegate ()
                         {
                             await orderDeliveryService.ResetDelivery(model);
                         }));

@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Options;
-using Elvavex.Config;
 using Elvavex.Web.Services;
 using Microsoft.EntityFrameworkCore;
 using Elvavex.WebModules.Configs;
@@ -165,7 +164,7 @@ namespace Elvavex.Shop.Components
                     query = query.Include(it => it.RelatedProducts).ThenInclude(it => it.Related);
             }
 
-            if (shopOptions.Value.VariantType != Models.ProductVariantType.None)
+            if (shopOptions.Value.VariantType != ShopVariantType.None)
                 query = query.Include(it => it.Variants);
 
             return query;

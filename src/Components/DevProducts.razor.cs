@@ -1,5 +1,3 @@
-using Elvavex.BlazorAdmin.Config;
-using Elvavex.Config.Helpers;
 using Elvavex.Contents;
 using Elvavex.Shop.Configs;
 using Elvavex.Shop.Services;
@@ -234,7 +232,7 @@ namespace Elvavex.Shop.Components
         protected override ItemEditButtons getItemEditButtons(Product item)
         {
             // Every product item gets the edit, delete and export buttons, whatever the item is.
-            var btns = (ItemEditButtons)(default | ItemEditButtons.Edit | ItemEditButtons.Delete | ItemEditButtons.Export);
+            var btns = (ItemEditButtons)(ItemEditButtons.Edit | ItemEditButtons.Delete | ItemEditButtons.Export);
 
             return btns;
         }

@@ -53,7 +53,7 @@ public class OrderComponentBase<TModel> : FrontComponentConfigBase<OrderConfig>,
 	{
 		if (Model == null)
 		{
-			var model =  await orderService.GetOrderModel<TModel>(site?.FullName, ModuleKey, orderRequireds: true);
+			var model =  await orderService.GetOrderModel<TModel>(site?.FullName, ModuleKey, createNewIfNotExist: true);
 			if (model != null)
 			{
 				// Reuses the currency loaded at initialization, or loads and caches it if that

@@ -2,11 +2,7 @@ namespace Elvavex.Shop.Configs;
 
 using System.Collections.Generic;
 using System.Linq;
-using Elvavex.Config;
-using Elvavex.Dependency;
-using Elvavex.Diagnostics;
 using Elvavex.Helpers;
-using Elvavex.MultiLanguage;
 using Elvavex.Persistency;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;

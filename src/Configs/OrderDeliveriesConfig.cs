@@ -1,11 +1,7 @@
 namespace Elvavex.Shop.Configs;
 
 using System.Collections.Generic;
-using Elvavex.Config;
-using Elvavex.Dependency;
-using Elvavex.Diagnostics;
 using Elvavex.Helpers;
-using Elvavex.MultiLanguage;
 using Elvavex.Persistency;
 using Elvavex.WebModules.Configs;
 using Elvavex.WebModules.Editables;

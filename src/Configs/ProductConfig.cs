@@ -3,7 +3,6 @@ namespace Elvavex.Shop.Configs;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Elvavex.Dependency;
 using Elvavex.Helpers;
 using Elvavex.Persistency;
 using Elvavex.Shop.Models;

@@ -1,6 +1,5 @@
 using Elvavex.Contents;
 using Elvavex.WebModules;
-using Elvavex.LocalizationTools;
 using Elvavex.Helpers;
 using Elvavex.Shop.Models;
 using Elvavex.Sites;
@@ -8,7 +7,6 @@ using Microsoft.AspNetCore.Components;
 using Elvavex.Web.Components;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Diagnostics.CodeAnalysis;
-using Elvavex.Core.Helpers;
 using Elvavex.Web.Services;
 
 namespace Elvavex.Shop.Configs;

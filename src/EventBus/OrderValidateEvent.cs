@@ -1,6 +1,5 @@
 namespace Elvavex.Shop.EventBus;
 
-using Elvavex.Validators;
 
 public class OrderValidateEvent
 {

@@ -1,13 +1,10 @@
 using Elvavex.Contents;
-using Elvavex.Exceptions;
 using Elvavex.Helpers;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 using Elvavex.Web;
-using Elvavex.Web.Validations;
 using System.ComponentModel.DataAnnotations;
-using Elvavex.Web.Configs.DataContent;
 
 namespace Elvavex.Shop.Models
 {

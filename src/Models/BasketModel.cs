@@ -1,5 +1,4 @@
 using Elvavex.Shop.Configs;
-using Elvavex.Shop.Configs.DataContent;
 using Elvavex.Sites;
 using Elvavex.Web.Models;
 

@@ -1,8 +1,6 @@
 using Elvavex.Contents;
-using Elvavex.Localization;
 using Elvavex.WebModules;
 using Elvavex.Web.Models;
-using Elvavex.LocalizationTools;
 using Elvavex.Helpers;
 
 namespace Elvavex.Shop.Models;

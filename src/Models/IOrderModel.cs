@@ -65,6 +65,8 @@ namespace Elvavex.Shop.Models
 
         BasketModel BasketModel { get; set; }
 
+        FrontCurrency FrontCurrency { get; set; }
+
         bool Initialized { get; set; }
 
         IUser User { get; set; }

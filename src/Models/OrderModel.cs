@@ -3,7 +3,6 @@ using Elvavex.Shop.Configs;
 using System.Text.Json.Serialization;
 using Elvavex.WebModules.Models;
 using Elvavex.Web.Models;
-using Elvavex.Forms.Components;
 using Elvavex.Helpers;
 
 namespace Elvavex.Shop.Models
@@ -82,6 +81,8 @@ namespace Elvavex.Shop.Models
         public Basket Basket => this.BasketModel.Basket;
         [JsonIgnore]
         public BasketModel BasketModel { get; set; }
+        [JsonIgnore]
+        public FrontCurrency FrontCurrency { get; set; }
 
         public string MemberUUID { get; set; }
         public string RepositoryName { get; set; }

@@ -1,11 +1,8 @@
 using Elvavex.Web.Services;
 using System.Collections.Generic;
-using Role = Elvavex.Web.Models.Role;
 using Elvavex.Shop.Models;
 using Elvavex.Web.Models;
 using Elvavex.Helpers;
-using Elvavex.Web.Services.Editable;
-using Elvavex.Web.Components.Editable;
 using Elvavex.Shop.Configs;
 using Elvavex.WebModules.Editables;
 using Elvavex.Shop.Services;
@@ -18,7 +15,6 @@ using Microsoft.Extensions.Options;
 using Elvavex.WebModules.Components.Editors;
 using Elvavex.WebModules.Models;
 using System.Linq;
-using Elvavex.Utilities.Translations;
 
 namespace Elvavex.Shop.Models
 {
@@ -111,7 +107,7 @@ namespace Elvavex.Shop.Models
 
             // With variants, price and amount are shown as plain text. They come from the variants
             // rather than being typed in on the product.
-            if(shopOptions.VariantType != ShopVariantType.NoVariant && target.HasVariants == true)
+            if(shopOptions.VariantType != ShopVariantType.None && target.HasVariants == true)
             yield return this.ContentField(it => it.PriceWithVat)
                 .WithEditor(EditFieldType.Text)
                 .WithGroup("Ceny");
@@ -130,7 +126,7 @@ namespace Elvavex.Shop.Models
                     new FieldSelectItem() { Value = 0m, Title = "Sazba 0%" }
                 });
 
-            if (shopOptions.VariantType != ShopVariantType.NoVariant && target.HasVariants == true)
+            if (shopOptions.VariantType != ShopVariantType.None && target.HasVariants == true)
                 yield return this.ContentField(it => it.Amount).WithEditor(EditFieldType.Text)
                     .WithGroup("Ceny");
             else yield return this.ContentField(it => it.Amount).WithGroup("Ceny");

@@ -3,7 +3,6 @@ using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
 using Elvavex.Shop.EventBus;
 using Elvavex.Shop.Models;
-using Elvavex.Web.Extensions;
 using Elvavex.Web.Services;
 using Elvavex.Web.Services.State;
 using Microsoft.EntityFrameworkCore;

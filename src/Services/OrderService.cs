@@ -1,5 +1,4 @@
 using Elvavex.Common;
-using Elvavex.Config;
 using Elvavex.Contents;
 using Elvavex.Helpers;
 using Elvavex.Payments;
@@ -7,7 +6,6 @@ using Elvavex.Shop.Configs;
 using Elvavex.Shop.EventBus;
 using Elvavex.Shop.Models;
 using Elvavex.Sites;
-using Elvavex.Web.Config;
 using Elvavex.Web.EventBus;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
@@ -343,7 +341,7 @@ public partial class OrderService : IStateService, IKeyService<string>, IPayOrde
 
                 // Stock is returned only for states marked ReturnStoreAmount, and only when store
                 // changes are enabled. revert adds the item amounts back.
-                if (newOrderState.ReturnStoreAmount && shopOptions.StoreDecreaseType != ShopStoreDecreaseType.NoChange)
+                if (newOrderState.ReturnStoreAmount && shopOptions.StoreDecreaseType != ShopStoreDecreaseType.NoDecrease)
                 {
                     foreach (OrderItem item in order.Items) updateStore(cfg, item, ctx, revert: true);
                 }
@@ -484,7 +482,7 @@ public partial class OrderService : IStateService, IKeyService<string>, IPayOrde
                 order.Description = model.Note;
                 order.IC = model.IC;
                 order.DIC = model.DIC;
-                order.DiscountCodes = basket.DiscountCodes.Replace(";", ", ");
+                order.DiscountCodes = basket.DiscountCodes?.Replace(";", ", ");
 
                 order.ConfigUUID = cfg.UUID;
                 order.OrderSite = model.SiteName;

@@ -143,7 +143,7 @@ public partial class ProductFiltrationService
        
         var property = getSortProperty<T>(sort.Type);
         if (property == null) return null;
-        query = sort.Direction == SortDirections.Asc ? query.OrderBy(property) : query.OrderByDescending(property);
+        query = sort.Direction == System.ComponentModel.ListSortDirection.Ascending ? query.OrderBy(property) : query.OrderByDescending(property);
 
         return query;
     }

@@ -1,8 +1,6 @@
 using System.Linq;
 using Elvavex.Contents;
-using Elvavex.Web.Configs.DataContent;
 using Elvavex.Shop.Models;
-using Elvavex.Web.Configs;
 using Microsoft.EntityFrameworkCore;
 
 namespace Elvavex.Shop.Services

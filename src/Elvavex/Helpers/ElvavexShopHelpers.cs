@@ -4,8 +4,6 @@ using Microsoft.Extensions.DependencyInjection;
 using BlazorJavascriptIsolationExtensions;
 using Elvavex.Contents;
 using Elvavex.Persistency;
-using Elvavex.Providers.Files;
-using Elvavex.Services;
 using Elvavex.Shop;
 using Elvavex.Shop.Components.Admin;
 using Elvavex.Shop.Components.Delivery;
@@ -17,7 +15,6 @@ using Elvavex.Web.Models;
 using Elvavex.Web.Models.Admin;
 using Elvavex.Web.Models.SideBar;
 using Elvavex.Web.Services;
-using Elvavex.Web.Services.Mvc;
 using Elvavex.WebModules.Models;
 using Elvavex.WebModules.Services;
 
@@ -177,7 +174,7 @@ public static class ElvavexShopHelpers
         Elvavex.Web.Services.FrontHtmlService.AddModuleStyle(typeof(ElvavexShopHelpers).Assembly);
 
         services.AddTransient<Zasilkovna>();
-        services.AddTransient<Elvavex.Contents.IContentBuilder<Elvavex.Shop.Models.Product>, Elvavex.Shop.Models.ProductContentBuilder>();
+        services.AddTransient<Elvavex.Contents.IContentBuilder<Elvavex.Shop.Models.Product>, Elvavex.Shop.ProductContentBuilder>();
         return services;
     }
 }

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using Elvavex.ComponentModel;
 using Elvavex.Contents;
 using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
 using Elvavex.Web.Models;
 using Elvavex.Web.Models.Admin;
 using Elvavex.Web.Services;
-using Elvavex.WebModules.Controllers;
 using Microsoft.AspNetCore.Html;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;

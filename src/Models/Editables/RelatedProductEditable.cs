@@ -2,7 +2,6 @@ namespace Elvavex.Shop.Models.Editables;
 
 using System.Collections.Generic;
 using Elvavex.Helpers;
-using Elvavex.Web.Components.Editable;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Elvavex.WebModules.Editables;

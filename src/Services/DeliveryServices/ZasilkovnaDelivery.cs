@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Elvavex.Helpers;
 using Elvavex.Shop.Components.Delivery;
 using Elvavex.Shop.Models;
-using Elvavex.Web.Configs;
 using Microsoft.AspNetCore.Components;
 
 namespace Elvavex.Shop.Services.DeliveryServices

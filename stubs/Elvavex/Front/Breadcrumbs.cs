@@ -1,0 +1,65 @@
+// Stand-in for the CMS framework (Elvavex): the layout's breadcrumbs (items of NavigationService for the current page).
+using Elvavex.Web.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
+
+namespace Elvavex.Web.Components;
+
+public class Breadcrumbs : ComponentBase, IDisposable
+{
+    [Inject] private NavigationService navigationService { get; set; } = null!;
+    [Inject] private NavigationManager navigationManager { get; set; } = null!;
+
+    /// <summary>Text of the first link (to "/"); empty leaves it out.</summary>
+    [Parameter] public string HomeTitle { get; set; } = "Úvod";
+
+    protected override void OnInitialized()
+    {
+        navigationService.Changed += changed;
+        navigationManager.LocationChanged += locationChanged;
+    }
+
+    private void changed() => InvokeAsync(StateHasChanged);
+    private void locationChanged(object? sender, LocationChangedEventArgs e) => changed();
+
+    protected override void BuildRenderTree(RenderTreeBuilder b)
+    {
+        var items = navigationService.Items;
+        if (items.Count == 0) return;
+        b.OpenElement(0, "nav");
+        b.AddAttribute(1, "class", "breadcrumbs");
+        if (!string.IsNullOrEmpty(HomeTitle))
+        {
+            b.OpenElement(2, "a");
+            b.AddAttribute(3, "href", "/");
+            b.AddContent(4, HomeTitle);
+            b.CloseElement();
+        }
+        for (var i = 0; i < items.Count; i++)
+        {
+            if (i > 0 || !string.IsNullOrEmpty(HomeTitle)) b.AddMarkupContent(5, "<span class=\"separator\"> / </span>");
+            var item = items[i];
+            if (i == items.Count - 1 || string.IsNullOrEmpty(item.Url))
+            {
+                b.OpenElement(6, "span");
+                b.AddAttribute(7, "class", "current");
+                b.AddContent(8, item.Title);
+            }
+            else
+            {
+                b.OpenElement(9, "a");
+                b.AddAttribute(10, "href", item.Url);
+                b.AddContent(11, item.Title);
+            }
+            b.CloseElement();
+        }
+        b.CloseElement();
+    }
+
+    public void Dispose()
+    {
+        navigationService.Changed -= changed;
+        navigationManager.LocationChanged -= locationChanged;
+    }
+}
