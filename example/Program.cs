@@ -1,3 +1,4 @@
+using System.Globalization;
 using Elvavex;
 using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
@@ -6,6 +7,9 @@ using Elvavex.Shop.Services.DeliveryServices;
 using Example;
 using Example.Components;
 using Gateway;
+
+// Czech formatting of prices, numbers and dates.
+CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("cs-CZ");
 
 var builder = WebApplication.CreateBuilder(args);
 // Serves the _content/ assets of the module and the stand-ins in every environment when run from the build output.

@@ -9,7 +9,6 @@ using Elvavex.Shop.Configs;
 using Elvavex.Shop.Services;
 using Elvavex.Shop.EventBus;
 using Elvavex.Shop.Models;
-using Elvavex.Web;
 using Elvavex.Web.Components;
 using Elvavex.WebModules.Components;
 

@@ -12,11 +12,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Options;
-using Elvavex.Web.Services;
 using Microsoft.EntityFrameworkCore;
 using Elvavex.WebModules.Configs;
 using Elvavex.WebModules.Models;
-using Elvavex.Web.Helpers;
 using Microsoft.AspNetCore.Http;
 
 namespace Elvavex.Shop.Components

@@ -7,7 +7,6 @@ using Elvavex.Web.Components;
 using Elvavex.Web.EventBus;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Services;
-using Elvavex.WebModules;
 using Elvavex.WebModules.Configs;
 using EventAggregator.Blazor;
 using Microsoft.AspNetCore.Components;

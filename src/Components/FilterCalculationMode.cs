@@ -1,13 +1,7 @@
-using Elvavex.Contents;
-using Elvavex.WebModules;
-using Elvavex.Helpers;
 using Elvavex.Shop.Models;
-using Elvavex.Sites;
 using Microsoft.AspNetCore.Components;
-using Elvavex.Web.Components;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using System.Diagnostics.CodeAnalysis;
-using Elvavex.Web.Services;
 
 namespace Elvavex.Shop.Components;
 

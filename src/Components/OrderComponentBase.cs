@@ -5,7 +5,6 @@ using Elvavex.Shop.Configs;
 using Elvavex.Shop.EventBus;
 using Elvavex.Shop.Models;
 using Elvavex.Shop.Services;
-using Elvavex.Sites;
 using Elvavex.Web.Components;
 using Elvavex.Web.EventBus;
 using Elvavex.Web.Models;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Elvavex.Shop.Models;
 using Elvavex.Web.Components;
-using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;

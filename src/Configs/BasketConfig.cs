@@ -2,14 +2,9 @@ namespace Elvavex.Shop.Configs;
 
 using System.Collections.Generic;
 using System.Linq;
-using Elvavex.Helpers;
-using Elvavex.Persistency;
-using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
-using Elvavex.Web.Services;
 using Elvavex.WebModules.Configs;
 using Elvavex.WebModules.Editables;
-using Elvavex.WebModules.Editables.Options;
 using Microsoft.EntityFrameworkCore;
 
 public class BasketConfig:ModuleConfigBase

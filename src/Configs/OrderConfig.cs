@@ -2,7 +2,6 @@ namespace Elvavex.Shop.Configs;
 
 using System.Collections.Generic;
 using System.Linq;
-using Elvavex.Persistency;
 using Elvavex.Web.Models;
 using Elvavex.WebModules.Configs;
 using Elvavex.WebModules.Editables;

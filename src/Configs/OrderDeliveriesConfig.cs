@@ -1,11 +1,7 @@
 namespace Elvavex.Shop.Configs;
 
 using System.Collections.Generic;
-using Elvavex.Helpers;
-using Elvavex.Persistency;
 using Elvavex.WebModules.Configs;
-using Elvavex.WebModules.Editables;
-using Elvavex.WebModules.Editables.Options;
 using Microsoft.EntityFrameworkCore;
 
 [ConfigPath("{0}/Modules/{1}.json")]

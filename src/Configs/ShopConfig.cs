@@ -3,14 +3,9 @@ namespace Elvavex.Shop.Configs;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
-using Elvavex.Helpers;
-using Elvavex.Persistency;
 using Elvavex.Shop.Models;
-using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Elvavex.WebModules.Configs;
-using Elvavex.WebModules.Editables;
-using Elvavex.WebModules.Editables.Options;
 using FluentValidation;
 
 [ConfigPath("{0}/Modules/{1}.json")]

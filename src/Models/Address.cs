@@ -3,7 +3,6 @@ using Elvavex.Helpers;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
-using Elvavex.Web;
 using System.ComponentModel.DataAnnotations;
 
 namespace Elvavex.Shop.Models

@@ -1,7 +1,5 @@
-using Elvavex.Common;
 using Elvavex.Contents;
 using Elvavex.Helpers;
-using Elvavex.WebModules.Models;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json;

@@ -1,8 +1,4 @@
-using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
-using Elvavex.Sites;
-using Elvavex.Web;
-using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Http;
 using System.Text.Json;
 using System.Text.Json.Serialization;

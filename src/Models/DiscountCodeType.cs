@@ -1,7 +1,3 @@
-using Elvavex.Contents;
-using Elvavex.WebModules;
-using Elvavex.Web.Models;
-using Elvavex.Helpers;
 
 namespace Elvavex.Shop.Models;
 

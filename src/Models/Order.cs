@@ -1,6 +1,5 @@
 using Elvavex.Contents;
 using Elvavex.Payments;
-using Elvavex.WebModules.Models;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Elvavex.Shop.Models

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Elvavex.Shop.Configs;
 using System.Text.Json.Serialization;
-using Elvavex.WebModules.Models;
 using Elvavex.Web.Models;
 using Elvavex.Helpers;
 

@@ -1,16 +1,12 @@
-using Elvavex.Web.Services;
 using System.Collections.Generic;
 using Elvavex.Shop.Models;
 using Elvavex.Web.Models;
 using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
-using Elvavex.WebModules.Editables;
 using Elvavex.Shop.Services;
 using Elvavex.Contents;
 using Microsoft.EntityFrameworkCore;
 using Elvavex.WebModules.Editables.Options;
-using Elvavex.WebModules.Configs;
-using Elvavex.Web.Components;
 using Microsoft.Extensions.Options;
 using Elvavex.WebModules.Components.Editors;
 using Elvavex.WebModules.Models;

@@ -1,6 +1,5 @@
 using Elvavex.Contents;
 using Elvavex.Shop.Configs;
-using Elvavex.WebModules.Models;
 
 namespace Elvavex.Shop.Models
 {

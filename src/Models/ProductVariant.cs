@@ -1,5 +1,4 @@
 using Elvavex.Contents;
-using Elvavex.WebModules.Models;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Elvavex.Shop.Models

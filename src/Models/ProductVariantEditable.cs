@@ -1,7 +1,6 @@
 using Elvavex.Shop.Configs;
 using Elvavex.Shop.Services;
 using Elvavex.Web.Models;
-using Elvavex.Web.Services;
 using Microsoft.Extensions.Options;
 using System.Collections.Generic;
 using System.Threading.Tasks;

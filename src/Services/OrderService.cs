@@ -7,7 +7,6 @@ using Elvavex.Shop.EventBus;
 using Elvavex.Shop.Models;
 using Elvavex.Sites;
 using Elvavex.Web.EventBus;
-using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using Elvavex.Web.Services.Membership;

@@ -1,4 +1,3 @@
-using Elvavex.Web;
 using QRCoder;
 using System;
 using System.ComponentModel.DataAnnotations;

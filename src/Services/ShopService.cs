@@ -1,6 +1,5 @@
 using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
-using Elvavex.Sites;
 using Elvavex.Web.Services;
 using System.Collections.Generic;
 using System.Threading.Tasks;

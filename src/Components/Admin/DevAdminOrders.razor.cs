@@ -1,7 +1,6 @@
 using Blazorise;
 using Elvavex.Helpers;
 using Elvavex.Shop.Services;
-using Elvavex.Web.Components;
 using Elvavex.Web.Components.Admin;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Components;

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Elvavex.Web;
 using Elvavex.Web.Components;
 using Elvavex.Contents;
 using Microsoft.AspNetCore.Components;
@@ -8,7 +7,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Elvavex.Shop.Models;
 using Elvavex.Web.Services;
-using Elvavex.Helpers;
 using Elvavex.Shop.Services;
 namespace Elvavex.Shop.Components.Admin;
 

@@ -1,12 +1,9 @@
 using System.Collections.Generic;
-using Elvavex.Web;
 using Elvavex.Web.Components;
-using Elvavex.Contents;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Elvavex.Shop.Models;
 using Elvavex.Shop.Services;
-using Elvavex.WebModules;
 using Elvavex.Helpers;
 
 namespace Elvavex.Shop.Components.Admin;

@@ -11,8 +11,6 @@ using Elvavex.Shop.Configs;
 using Elvavex.Shop.Models;
 using Elvavex.Shop.Models.Editables;
 using Elvavex.Shop.Services;
-using Elvavex.Web.Models;
-using Elvavex.Web.Models.Admin;
 using Elvavex.Web.Models.SideBar;
 using Elvavex.Web.Services;
 using Elvavex.WebModules.Models;

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using Elvavex.Contents;
-using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
 using Elvavex.Web.Models;
 using Elvavex.Web.Models.Admin;
-using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Html;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;

@@ -10,7 +10,6 @@ using Elvavex.Shop.Configs;
 using Elvavex.Shop.Services;
 using Elvavex.Web.Models;
 using Elvavex.Web.Models.Admin;
-using Elvavex.Web.Services;
 using Elvavex.WebModules.Components.Editors;
 using Elvavex.WebModules.Configs;
 using Microsoft.AspNetCore.Html;

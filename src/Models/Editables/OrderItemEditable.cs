@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Elvavex.Shop.Components.Admin;
 using Elvavex.Web.Models;
-using Elvavex.Web.Models.Admin;
 
 
 namespace Elvavex.Shop.Models.Editables;

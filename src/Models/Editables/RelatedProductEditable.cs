@@ -1,10 +1,7 @@
 namespace Elvavex.Shop.Models.Editables;
 
 using System.Collections.Generic;
-using Elvavex.Helpers;
 using Elvavex.Web.Models;
-using Elvavex.Web.Services;
-using Elvavex.WebModules.Editables;
 
 public class RelatedProductEditable:ContentEditable<RelatedProduct>
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
-using Elvavex.Helpers;
 using Elvavex.Shop.Components.Delivery;
 using Elvavex.Shop.Models;
 using Microsoft.AspNetCore.Components;

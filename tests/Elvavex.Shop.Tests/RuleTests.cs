@@ -1,0 +1,434 @@
+using System.ComponentModel;
+using Microsoft.AspNetCore.Mvc;
+
+namespace Elvavex.Shop.Tests;
+
+/// <summary>Basket prices, stock checks and counts (each storage type) and discount codes.</summary>
+public class BasketRules : ShopTest
+{
+    [Theory]
+    [InlineData(StateStorageType.Cookies)]
+    [InlineData(StateStorageType.Session)]
+    [InlineData(StateStorageType.Database)]
+    public async Task PricesStockAndCounts_KeptByEachStorage(StateStorageType storage)
+    {
+        Start(o => o.BasketStorageType = storage);
+        var baskets = Get<BasketService>();
+        await baskets.AddToBasketAsync(await baskets.GetBasketAsync(), Shirt.UUID, 2);
+        await baskets.AddToBasketAsync(await baskets.GetBasketAsync(), Jacket.UUID, 1, JacketM.UUID);
+        var basket = await baskets.GetBasketAsync();
+        Assert.Equal((3m, 550m), (basket.Count, basket.PriceWithVat));
+        Assert.Equal(550m / 1.21m, basket.Price, 2);
+        Assert.Equal(350m, basket.Items.Single(i => i.VariantUUID == JacketM.UUID).ItemPriceWithVat);
+        var error = await Assert.ThrowsAsync<Exception>(() => baskets.AddToBasketAsync(basket, Jacket.UUID, 1, JacketM.UUID));
+        Assert.Equal("Pro objednání není dostatečný počet na skladě.", error.Message);
+        var shirt = basket.Items.Single(i => i.ProductUUID == Shirt.UUID).UUID;
+        await Assert.ThrowsAsync<Exception>(() => baskets.ChangeItem(basket, shirt, 6));
+        await baskets.ChangeItem(basket, shirt, 5);
+        Assert.Equal((6m, 850m), (await baskets.GetBasketCount(), await baskets.GetBasketPrice()));
+        await baskets.RemoveItem(await baskets.GetBasketAsync(), shirt);
+        Assert.Equal(1m, await baskets.GetBasketCount());
+        await baskets.ClearBasketAsync();
+        Assert.Equal(0m, await baskets.GetBasketCount());
+    }
+
+    [Theory]
+    [InlineData("SLEVA10;SLEVA20", 80, 0)]
+    [InlineData("MINUS20;MINUS50", 30, 70)]
+    [InlineData("MINUS100;MINUS50", 0, 100)]
+    [InlineData("SLEVA20;MINUS50", 30, 50)]
+    public async Task DiscountCodes_PercentNotStackingNominalSummedAndCapped(string codes, int price, int nominal)
+    {
+        Start();
+        var basket = await Fill((Shirt, 1));
+        foreach (var code in codes.Split(';')) Assert.Null(await Get<BasketService>().AddDiscountCode(basket, code));
+        basket = await Get<BasketService>().GetBasketAsync();
+        Assert.Equal(((decimal)price, (decimal)nominal), (basket.PriceWithVat, basket.NominalDiscount));
+    }
+
+    [Fact]
+    public async Task DiscountCodes_DuplicateUnknownAndRemoval()
+    {
+        Start();
+        var baskets = Get<BasketService>();
+        var basket = await Fill((Shirt, 1));
+        Assert.Null(await baskets.AddDiscountCode(basket, "MINUS50"));
+        Assert.Equal("Zadaný slevový kód je již použit.", await baskets.AddDiscountCode(basket, "minus50"));
+        Assert.Equal("Zadaný slevový kód neexistuje.", await baskets.AddDiscountCode(basket, "NENI"));
+        Assert.Equal(50m, (await baskets.GetBasketAsync()).PriceWithVat);
+        await baskets.RemoveDiscountCode(basket, " minus50 ");
+        basket = await baskets.GetBasketAsync();
+        Assert.Equal((100m, ""), (basket.PriceWithVat, basket.DiscountCodes ?? ""));
+    }
+}
+
+/// <summary>FrontCurrencyService: currency choice, rate, coefficient and rounding.</summary>
+public class CurrencyRules : ShopTest
+{
+    [Theory]
+    [InlineData(25, 1, 2, 2500, 100)]
+    [InlineData(25, 1, 2, 1234.6, 49.38)]
+    [InlineData(1, 1.1, 0, 1000, 1100)]
+    [InlineData(1, 0, 0, 1000, 1000)]
+    [InlineData(1, 1, -2, 1234, 1200)]
+    public void RateCoefficientAndRounding(double rate, double coefficient, int decimals, double price, double expected)
+    {
+        Start();
+        var currency = new FrontCurrency { Rate = (decimal)rate, Coefficient = (decimal)coefficient, DecimalPoints = decimals, Symbol = " X" };
+        var service = Get<FrontCurrencyService>();
+        Assert.Equal((decimal)expected, service.GetFrontPrice(currency, (decimal)price));
+        Assert.Equal(((decimal)expected).ToString("N" + Math.Max(decimals, 0)) + " X", service.FormatFrontPrice(currency, (decimal)price));
+    }
+
+    [Theory]
+    [InlineData(null, "CZK")]
+    [InlineData("EUR", "EUR")]
+    [InlineData("USD", "CZK")]
+    public async Task ChosenCurrencyOnlyWhenConfigured(string? chosen, string expected)
+    {
+        Start();
+        if (chosen != null) await Get<IStateManager>().SetCookieAsync("FrontCurrency_base", new FrontCurrency { Currency = chosen });
+        Assert.Equal(expected, (await Get<FrontCurrencyService>().GetFrontCurrency("base")).Currency);
+    }
+}
+
+/// <summary>OrderModelValidator: required fields, post code, phone, company and delivery address only when switched on.</summary>
+public class OrderModelRules
+{
+    [Theory]
+    [InlineData(false, false, "", null, null)]
+    [InlineData(false, false, "Address.Name", "", "Jméno je povinný údaj")]
+    [InlineData(false, false, "Address.Surname", null, "Příjmení je povinný údaj")]
+    [InlineData(false, false, "Address.Street", "", "Adresa je povinný údaj")]
+    [InlineData(false, false, "Address.City", "", "Město je povinný údaj")]
+    [InlineData(false, false, "Address.PostCode", "", "PSČ je povinný údaj")]
+    [InlineData(false, false, "Address.PostCode", "1100", "Chybný formát PSČ")]
+    [InlineData(false, false, "Address.PostCode", "11000", null)]
+    [InlineData(false, false, "Address.Phone", "12345", "Chybný formát telefonního čísla")]
+    [InlineData(false, false, "Address.Phone", "123456789", null)]
+    [InlineData(false, false, "Address.Phone", null, null)]
+    [InlineData(false, false, "ConditionAgreement", false, "Souhlas je povinný")]
+    [InlineData(false, false, "Address.Company", null, null)]
+    [InlineData(false, false, "IC", "1", null)]
+    [InlineData(true, false, "Address.Company", "", "Název firmy je povinný údaj")]
+    [InlineData(true, false, "IC", null, "IČ je povinný údaj")]
+    [InlineData(true, false, "IC", "1234567", "Chybný formát IČ")]
+    [InlineData(true, false, "DIC", "12345678", "Chybný formát DIČ")]
+    [InlineData(true, false, "DIC", null, null)]
+    [InlineData(false, false, "DeliveryAddress.City", null, null)]
+    [InlineData(false, true, "DeliveryAddress.Street", "", "Dodací adresa je povinný údaj")]
+    [InlineData(false, true, "DeliveryAddress.City", "", "Město pro dodací adresu je povinný údaj")]
+    [InlineData(false, true, "DeliveryAddress.PostCode", "", "PSČ pro dodací adresu je povinný údaj")]
+    [InlineData(false, true, "DeliveryAddress.PostCode", "6020", "Chybný formát PSČ")]
+    [InlineData(false, true, "DeliveryAddress.Phone", "1", "Chybný formát telefonního čísla")]
+    [InlineData(false, true, "DeliveryAddress.Phone", null, null)]
+    public void Validator_RequiredFieldsFormatsAndSwitchedParts(bool company, bool delivery, string path, object? value, string? message)
+    {
+        var model = new OrderModel
+        {
+            UseCompanyInfo = company, UseDeliveryAddress = delivery, ConditionAgreement = true, IC = "12345678", DIC = "CZ12345678",
+            Address = new() { Name = "Jan", Surname = "Novák", Street = "Hlavní 1", City = "Praha", PostCode = "110 00", Phone = "+420 123 456 789", Company = "Firma" },
+            DeliveryAddress = new() { Street = "Dlouhá 2", City = "Brno", PostCode = "60200", Phone = "123 456 789" },
+        };
+        if (path != "")
+        {
+            object target = model;
+            var parts = path.Split('.');
+            foreach (var part in parts[..^1]) target = target.GetType().GetProperty(part)!.GetValue(target)!;
+            target.GetType().GetProperty(parts[^1])!.SetValue(target, value);
+        }
+        var errors = new OrderModelValidator().Validate(model).Errors.Select(e => e.ErrorMessage).ToList();
+        if (message == null) Assert.Empty(errors);
+        else Assert.Contains(message, errors);
+    }
+}
+
+/// <summary>Saving an order (number, items, currency, stock, rollback, short stock) and changing its state.</summary>
+public class OrderRules : ShopTest
+{
+    [Fact]
+    public async Task Save_NumberFromPrefixSuffixAndLength()
+    {
+        Start();
+        var config = Get<ShopService>().GetConfig("base");
+        config.OrderNumberPrefix = "OBJ{0:yyyy}-";
+        config.OrderNumberSuffix = "/E";
+        config.OrderNumberLength = 3;
+        config.Save();
+        var first = await SavedOrder();
+        var second = await SavedOrder();
+        Assert.Equal(($"OBJ{DateTime.Now.Year}-001/E", $"OBJ{DateTime.Now.Year}-002/E"), (first.Number, second.Number));
+    }
+
+    [Fact]
+    public async Task Save_ItemsAddressesAndPricesInTheChosenCurrency()
+    {
+        Start();
+        await Get<IStateManager>().SetCookieAsync("FrontCurrency_base", new FrontCurrency { Currency = "EUR" });
+        var baskets = Get<BasketService>();
+        await Fill((Shirt, 2));
+        await baskets.AddToBasketAsync(await baskets.GetBasketAsync(), Jacket.UUID, 1, JacketM.UUID);
+        var order = await Get<OrderService>().SaveNewOrder(await NewModel(2, 2, m =>
+        {
+            m.UseDeliveryAddress = true;
+            m.DeliveryAddress = new Address { Street = "Dlouhá 2", City = "Brno", PostCode = "602 00" };
+        }));
+        var stored = Load(order!.UUID)!;
+        Assert.Equal(("EUR", 22m, 5.16m, 27.16m, "Brno"),
+            (stored.Currency, stored.PriceWithVat.GetValueOrDefault(), stored.DeliveryPrice.GetValueOrDefault(), stored.PriceTotal.GetValueOrDefault(), stored.DeliveryAddress?.City));
+        var variant = stored.Items.Single(i => i.ProductVariantUUID == JacketM.UUID);
+        Assert.Equal(("BU-1-M", "Bunda (M)", 14m, 1m), (variant.Code, variant.Title, variant.ItemPriceWithVat.GetValueOrDefault(), variant.Amount.GetValueOrDefault()));
+        Assert.Equal(8m, stored.Items.Single(i => i.ProductUUID == Shirt.UUID).PriceTotal);
+    }
+
+    [Theory]
+    [InlineData(ShopStoreDecreaseType.DecreaseOnBuy, true, 3, 1)]
+    [InlineData(ShopStoreDecreaseType.NoDecrease, false, 5, 2)]
+    public async Task Save_StockLoweredOnlyForDecreaseOnBuy(ShopStoreDecreaseType type, bool discounts, int shirt, int variant)
+    {
+        Start(o => { o.StoreDecreaseType = type; o.AllowDiscount = discounts; });
+        var baskets = Get<BasketService>();
+        await Fill((Shirt, 2));
+        await baskets.AddToBasketAsync(await baskets.GetBasketAsync(), Jacket.UUID, 1, JacketS.UUID);
+        Assert.NotNull(await Get<OrderService>().SaveNewOrder(await NewModel()));
+        Assert.Equal(((decimal)shirt, (decimal)variant), (Stored<Product>(Shirt.UUID).Amount.GetValueOrDefault(), Stored<ProductVariant>(JacketS.UUID).Amount.GetValueOrDefault()));
+    }
+
+    [Fact]
+    public async Task Save_FailureRollsEverythingBack()
+    {
+        Start();
+        await Fill((Shirt, 2));
+        var model = await NewModel();
+        var error = await Assert.ThrowsAsync<Exception>(() => Get<OrderService>().SaveNewOrder(model, o => o.AfterSaveAsync = (m, c) => throw new InvalidOperationException("chyba")));
+        Assert.Equal("Chyba vytvoření objednávky: chyba", error.Message);
+        using var ctx = RepositoryDbContext.Create();
+        Assert.Equal((0, 0, 0), (ctx.Set<Order>().Count(), ctx.Set<OrderItem>().Count(), ctx.Set<Address>().Count()));
+        Assert.Equal(5m, Stored<Product>(Shirt.UUID).Amount);
+        Assert.Equal(2m, await Get<BasketService>().GetBasketCount());
+    }
+
+    [Fact]
+    public async Task Save_BasketRefusedWhenStockShort()
+    {
+        Start();
+        await Fill((Shirt, 2));
+        var model = await NewModel();
+        Update<Product>(Shirt.UUID, p => p.Amount = 1);
+        Assert.Null(await Get<OrderService>().SaveNewOrder(model));
+        Assert.Equal(("/kosik", "Některé zboží není skladem. Zkontrolujte prosím košík."), (model.RedirectUrl, model.MessageAfterSave));
+        using var ctx = RepositoryDbContext.Create();
+        Assert.Empty(ctx.Set<Order>());
+    }
+
+    [Theory]
+    [InlineData("Zrušená", 5)]
+    [InlineData("Dokončená", 3)]
+    public async Task StateChange_StockReturnedOnlyForStatesThatReturnIt(string state, int stock)
+    {
+        Start();
+        var order = await SavedOrder(shirts: 2);
+        await Get<OrderService>().ChangeOrderStateAsync(order, state, false);
+        Assert.Equal((state, (decimal)stock), (Load(order.UUID)!.OrderState, Stored<Product>(Shirt.UUID).Amount.GetValueOrDefault()));
+    }
+
+    [Fact]
+    public async Task StateChange_UnknownStateRefused()
+    {
+        Start();
+        var order = await SavedOrder();
+        var error = await Assert.ThrowsAsync<Exception>(() => Get<OrderService>().ChangeOrderStateAsync(order, "Neznámý"));
+        Assert.StartsWith("Cannot find orderstate 'Neznámý'", error.Message);
+        Assert.Equal("Nová", Load(order.UUID)!.OrderState);
+    }
+}
+
+/// <summary>OrderDeliveryService: allowed deliveries, free limit, payments of a delivery with its price override.</summary>
+public class DeliveryRules : ShopTest
+{
+    [Theory]
+    [InlineData(19, 99)]
+    [InlineData(20, 0)]
+    public async Task DeliveryFreeFromItsLimit(int shirts, int price)
+    {
+        Start();
+        Update<Product>(Shirt.UUID, p => p.Amount = 100);
+        await Fill((Shirt, shirts));
+        var model = await Get<OrderService>().GetOrderModel<OrderModel>("base", "eshop");
+        await Get<OrderDeliveryService>().SetDelivery(model, 2);
+        Assert.Equal((decimal)price, Get<OrderService>().GetDeliveryPrice(model));
+    }
+
+    [Fact]
+    public async Task OnlyAllowedDeliveriesTheirPaymentsWithPriceOverrideAndReset()
+    {
+        Start();
+        await Fill((Shirt, 1));
+        var model = await Get<OrderService>().GetOrderModel<OrderModel>("base", "eshop");
+        var deliveries = Get<OrderDeliveryService>();
+        await deliveries.SetDelivery(model, 3);
+        Assert.Equal([1, 2, 3], model.Deliveries.Select(d => d.Id));
+        Assert.Equal(new decimal?[] { 0, 50 }, model.Payments.Select(p => p.Price));
+        await deliveries.SetPayment(model, 2);
+        Assert.Equal(129m, Get<OrderService>().GetDeliveryPrice(model));
+        await deliveries.SetDelivery(model, 1);
+        Assert.Equal((1, 0), (model.CurrentDeliveryId, model.CurrentPaymentId));
+        await deliveries.SetDelivery(model, 4);
+        Assert.Equal(0, model.CurrentDeliveryId);
+        await deliveries.SetDelivery(model, 2);
+        await deliveries.SetPayment(model, 2);
+        await deliveries.ResetDelivery(model);
+        Assert.Equal((0, 0), (model.CurrentDeliveryId, model.CurrentPaymentId));
+        Assert.Null(model.CurrentPayment);
+    }
+}
+
+/// <summary>ProductFiltrationService: FilterContents, IsChanged, sort types.</summary>
+public class FilterRules : ShopTest
+{
+    FilterModel filter(string selection)
+    {
+        var model = Get<ProductFiltrationService>().CreateFilterModel("filter", null!);
+        foreach (var part in selection.Split(';', StringSplitOptions.RemoveEmptyEntries))
+            model.Filters.Values.Single(g => g.Parameter.Title == part.Split('=')[0]).SelectedValues.AddRange(part.Split('=')[1].Split('|'));
+        return model;
+    }
+
+    [Theory]
+    [InlineData("", null)]
+    [InlineData("Barva=Modrá", "MI-1,TR-1")]
+    [InlineData("Barva=Modrá|Černá", "BU-1,MI-1,TR-1")]
+    [InlineData("Barva=Modrá;Velikost=M", "TR-1")]
+    [InlineData("Barva=Bílá;Velikost=L", "")]
+    public async Task FilterContents_AnyValueInAGroupAndEveryGroup(string selection, string? expected)
+    {
+        Start();
+        using var ctx = RepositoryDbContext.Create();
+        var found = await Get<ProductFiltrationService>().FilterContents(filter(selection), ctx.Set<Product>().Where(p => p.Published), ctx);
+        Assert.Equal(expected, found == null ? null : string.Join(",", found.Select(p => p.Code).OrderBy(c => c)));
+    }
+
+    [Theory]
+    [InlineData("Barva=Modrá", "Barva=Modrá", false)]
+    [InlineData("Barva=Modrá|Bílá", "Barva=Bílá|Modrá", false)]
+    [InlineData("", "Barva=Modrá", true)]
+    [InlineData("Barva=Modrá", "", true)]
+    [InlineData("Barva=Modrá", "Velikost=M", true)]
+    public void IsChanged_ComparesTheSelectionOfEachGroup(string before, string after, bool changed)
+    {
+        Start();
+        Assert.Equal(changed, Get<ProductFiltrationService>().IsChanged(filter(before), filter(after)));
+    }
+
+    [Theory]
+    [InlineData(SortTypes.Sequence, ListSortDirection.Ascending, "BU-1,TR-1,MI-1")]
+    [InlineData(SortTypes.Price, ListSortDirection.Ascending, "TR-1,BU-1,MI-1")]
+    [InlineData(SortTypes.Price, ListSortDirection.Descending, "MI-1,BU-1,TR-1")]
+    [InlineData(SortTypes.Alpha, ListSortDirection.Ascending, "BU-1,MI-1,TR-1")]
+    [InlineData(SortTypes.Code, ListSortDirection.Descending, "TR-1,MI-1,BU-1")]
+    [InlineData(SortTypes.News, ListSortDirection.Descending, "MI-1,TR-1,BU-1")]
+    [InlineData((SortTypes)99, ListSortDirection.Ascending, null)]
+    public void SortData_EachSortType(SortTypes type, ListSortDirection direction, string? expected)
+    {
+        Start();
+        using var ctx = RepositoryDbContext.Create();
+        var sorted = Get<ProductFiltrationService>().SortData(new SortModel(type, direction), ctx.Set<Product>().Where(p => p.Published), ctx);
+        Assert.Equal(expected, sorted == null ? null : string.Join(",", sorted.Select(p => p.Code)));
+    }
+}
+
+/// <summary>Invoice numbering, variants updating the product, legacy order.xml import.</summary>
+public class ContentRules : ShopTest
+{
+    [Theory]
+    [InlineData("F{0:yy}|5|", "F{0:yy}00001", "F{0:yy}00002")]
+    [InlineData("FA{0:yyyy}-|3|/X", "FA{0:yyyy}-001/X", "FA{0:yyyy}-002/X")]
+    public async Task Invoice_NumberedByTheFormatWithDueDate(string format, string first, string second)
+    {
+        Start();
+        var config = Get<ShopService>().GetConfig("base");
+        config.InvoiceNumberFormat = format;
+        config.InvoicePurgeDays = 14;
+        config.Save();
+        var invoices = Get<InvoiceService>();
+        var a = invoices.CreateInvoiceFromOrder(await SavedOrder());
+        var b = invoices.CreateInvoiceFromOrder(await SavedOrder());
+        Assert.Equal((string.Format(first, DateTime.Now), string.Format(second, DateTime.Now)), (a.Number, b.Number));
+        Assert.Equal((DateTime.Today, DateTime.Today.AddDays(14)), (a.Date.GetValueOrDefault(), a.PurgeDate.GetValueOrDefault()));
+    }
+
+    [Fact]
+    public void Variants_ProductTakesLowestPriceAndSummedStockUntilNoneLeft()
+    {
+        Start();
+        Update<ProductVariant>(JacketS.UUID, v => { v.PriceWithVat = 420; v.Amount = 7; });
+        Get<ProductService>().UpdateProductOnVariants(Jacket.UUID);
+        var product = Stored<Product>(Jacket.UUID);
+        Assert.Equal((350m, 8m, true), (product.PriceWithVat.GetValueOrDefault(), product.Amount.GetValueOrDefault(), product.HasVariants.GetValueOrDefault()));
+        using (var ctx = RepositoryDbContext.Create())
+        {
+            ctx.Set<ProductVariant>().RemoveRange(ctx.Set<ProductVariant>());
+            ctx.SaveChanges();
+        }
+        Get<ProductService>().UpdateProductOnVariants(Jacket.UUID);
+        product = Stored<Product>(Jacket.UUID);
+        Assert.Equal((false, 350m), (product.HasVariants.GetValueOrDefault(), product.PriceWithVat.GetValueOrDefault()));
+    }
+
+    [Fact]
+    public void LegacyImport_PaymentPricesAllowedOverridesAndNoFreeLimitFromThePrice()
+    {
+        Start();
+        CallJobTests.WriteLegacyXml();
+        var config = Get<OrderService>().GetConfig("legacy", "eshop");
+        Assert.Equal(new[] { (0m, true), (30m, false) }, config.Payments.Select(p => (p.Price.GetValueOrDefault(), p.Allowed)));
+        var delivery = config.Deliveries.Single();
+        Assert.Equal(new decimal?[] { null, 20 }, delivery.Payments.Select(p => p.Price));
+        Assert.Null(delivery.ZeroPriceLimit);
+    }
+}
+
+/// <summary>QRService, Zásilkovna validation, the payment action's errors.</summary>
+public class CallRules : ShopTest
+{
+    const string Account = "CZ6508000000192000145399";
+
+    [Theory]
+    [InlineData("", 1, "CZK", null, null, "Číslo bankovního účtu musí být vyplněno. Formát IBAN nebo BIC")]
+    [InlineData("CZ65080000001920001453990000000000000000000000X", 1, "CZK", null, null, "Řetězec nesmí obsahovat více jak 46 znaků")]
+    [InlineData(Account, -0.01, "CZK", null, null, "Částka nesmí být menší 0.")]
+    [InlineData(Account, 10000000, "CZK", null, null, "Částka nesmí být větší než 9999999.99.")]
+    [InlineData(Account, 1, "EUR", null, null, "Neplatná měna. Platba je možná pouze v CZK.")]
+    [InlineData(Account, 1, "CZK", "12345678901", null, "Délka řetězce nesmí překročit 10 znaků.")]
+    [InlineData(Account, 1, "CZK", "12A45", null, "Variabilní symbol může obsahovat pouze číselné znaky")]
+    [InlineData(Account, 1, "CZK", "-1245", null, "Variabilní symbol může obsahovat pouze číselné znaky")]
+    [InlineData(Account, 1, "CZK", null, "1234567890123456789012345678901234567890123456789012345678901", "Počet povolených znaků je max. 60")]
+    [InlineData(Account, 1, "CZK", null, "Objednávka *1", "Řetězec nesmí obsahovat znak '*' (hvězdička)")]
+    public void Qr_EachInvalidInputGivesItsMessage(string account, double amount, string currency, string? symbol, string? message, string error)
+    {
+        Start();
+        var e = Assert.Throws<Exception>(() => Get<QRService>().ProccessStandardPaymentString(account, (decimal)amount, currency, null, symbol!, message!));
+        Assert.Equal(error, e.Message);
+    }
+
+    [Theory]
+    [InlineData(3, null, false)]
+    [InlineData(3, "  ", false)]
+    [InlineData(3, "101 - Praha", true)]
+    [InlineData(1, null, true)]
+    public async Task Zasilkovna_PointRequiredOnlyForItsDelivery(int delivery, string? place, bool valid)
+    {
+        Start();
+        var model = new OrderModel { CurrentDeliveryId = delivery, DeliveryPlace = place! };
+        var results = await Task.WhenAll(Get<DeliveryServiceManager>().GetDeliveryServices(delivery).Select(s => s.ValidateAsync(model)));
+        Assert.Equal(valid, results.All(r => r));
+    }
+
+    [Fact]
+    public async Task PaymentAction_ServiceThatIsNotAWebServiceRefused()
+    {
+        Start();
+        var error = await Assert.ThrowsAsync<Exception>(() => Get<PaymentService>().PaymentAction(new ControllerContext(), "plain", "pay"));
+        Assert.Equal("Payment service with key plain is not a web payment service.", error.Message);
+    }
+}
