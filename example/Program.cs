@@ -37,6 +37,7 @@ builder.Services.AddElvavexShop(o =>
         ApiLibraryUrl = "/_content/Elvavex.Stubs/packeta/library.js"
     };
 });
+InvoiceService.InvoiceMail = Seed.InvoiceMailUUID;
 builder.Services.AddGatewayPayment("gateway", Seed.CardPaymentId);
 builder.Services.AddTransient<DiscountService, SiteDiscountService>();
 

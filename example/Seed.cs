@@ -16,6 +16,7 @@ public static class Seed
     public const int ZasilkovnaDeliveryId = 3;
     public const int CardPaymentId = 3;
     const string BaseSite = "base", ProductsFolder = "Products~default", TreeConfigUUID = "eshop-kategorie", NewOrderMailUUID = "eshop-objednavka-nova";
+    public const string InvoiceMailUUID = "eshop-faktura";
 
     public static void Run()
     {
@@ -38,6 +39,16 @@ public static class Seed
             Subject = "Objednávka č. {Number}",
             Body = "Dobrý den,\n\nděkujeme za Vaši objednávku č. {Number} ze dne {Date:d. M. yyyy}.\n"
                 + "Celkem k úhradě: {PriceTotal:N2} {Currency}.\n\nUkázkový e-shop",
+        }.Save();
+        // The invoice mail's model is the invoice with its order.
+        new MailConfig
+        {
+            SiteName = BaseSite,
+            UUID = InvoiceMailUUID,
+            MenuTitle = "Faktura",
+            To = "{Order.Email}",
+            Subject = "Faktura č. {Number}",
+            Body = "Dobrý den,\n\nv příloze zasíláme fakturu č. {Number} k objednávce č. {Order.Number}.\n\nUkázkový e-shop",
         }.Save();
 
         var shop = new ShopConfig
@@ -142,7 +153,7 @@ public static class Seed
 
         var products = new Dictionary<string, Product>();
         void add(string code, string title, string category, decimal price, decimal amount, string[] colours, string[] sizes, string text,
-            string? action = null, decimal? commonPrice = null)
+            string action = "", decimal? commonPrice = null)
         {
             var p = new Product
             {

@@ -71,7 +71,8 @@ public class AdminJobTests : ShopTest
         })))!;
         var page = await orderDetail();
         var form = page.Find(".editable-form").TextContent;
-        foreach (var text in new[] { "Detail objednávky", order.Number, "Novák", "Jiná dodací adresa", "Brno", "Osobní odběr" }) Assert.Contains(text, form);
+        foreach (var text in new[] { "Detail objednávky", "Novák", "Jiná dodací adresa", "Brno" }) Assert.Contains(text, form);
+        Assert.Equal(order.Number, page.Find(".field-Number input").GetAttribute("value"));
         Assert.Contains("Tričko", page.Find(".order-items").TextContent);
         await page.Find(".field-Notes textarea").ChangeAsync(new ChangeEventArgs { Value = "Volat předem" });
         await button(page, ".form-buttons", "Uložit").ClickAsync(new());
@@ -174,7 +175,7 @@ public class AdminJobTests : ShopTest
     public void A8_Sidebar_EshopWithOrdersAndParameters()
     {
         Start();
-        var admin = Ctx.Render<AdminRoutes>(_ => { });
+        var admin = Ctx.Render<AdminRoutes>(p => p.Add(x => x.Key, null));
         var eshop = admin.FindAll(".admin-sidebar li").Last(li => li.TextContent.Contains("E-shop"));
         Assert.Equal(["/admin/page/eshop-objednavky", "/admin/page/eshop-parametry"], eshop.QuerySelectorAll("li a").Select(a => a.GetAttribute("href")));
     }

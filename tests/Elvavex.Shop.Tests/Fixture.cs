@@ -13,6 +13,7 @@ global using Elvavex.WebModules.Models;
 global using Microsoft.AspNetCore.Components;
 global using Microsoft.EntityFrameworkCore;
 global using Microsoft.Extensions.DependencyInjection;
+global using ParameterValue = Elvavex.WebModules.Models.ParameterValue;
 using System.Globalization;
 using Elvavex;
 using Elvavex.Payments;

@@ -132,7 +132,7 @@ public class FrontJobTests : ShopTest
         Assert.Contains($"{1200:N0},- Kč", basket.Find(".basket-overall").TextContent);
         foreach (var _ in new[] { 1, 2 })
         {
-            await basket.FindAll(".remove")[0].ClickAsync(new());
+            await basket.FindAll(".remove button")[0].ClickAsync(new());
             await basket.InvokeAsync(() => Get<ModalService>().CloseAsync(ModalButtonType.Yes));
         }
         basket.WaitForAssertion(() => Assert.Contains("Nákupní košík je prázdný...", basket.Markup));
@@ -193,11 +193,13 @@ public class FrontJobTests : ShopTest
         await payments.Find("#pay_2").ClickAsync(new());
         Assert.Single(payments.FindAll(".delivery-row"));
         Assert.Equal("30,- Kč", payments.Find(".price").TextContent);
-        var stored = await Get<OrderService>().GetOrderModel<OrderModel>("base", "eshop");
-        Assert.Equal((2, 2), (stored.CurrentDeliveryId, stored.CurrentPaymentId));
         await deliveries.Find(".reset-delivery").ClickAsync(new());
         deliveries.WaitForAssertion(() => Assert.Equal(3, deliveries.FindAll(".delivery-row").Count));
         Assert.Contains("Nejprve zvolte dopravu.", payments.Markup);
+        await deliveries.Find("#del_1").ClickAsync(new());
+        await payments.Find("#pay_3").ClickAsync(new());
+        var stored = await Get<OrderService>().GetOrderModel<OrderModel>("base", "eshop");
+        Assert.Equal((1, 3), (stored.CurrentDeliveryId, stored.CurrentPaymentId));
     }
 
     [Fact]
@@ -210,16 +212,15 @@ public class FrontJobTests : ShopTest
         await deliveries.Find("#del_3").ClickAsync(new());
         var widget = deliveries.FindComponent<Zasilkovna>();
         Assert.Contains("Vyberte pobočku Zásilkovny", widget.Markup);
-        async Task<bool> valid(IOrderModel m) => await Get<DeliveryServiceManager>().GetDeliveryServices(3).Single().ValidateAsync(m);
-        Assert.False(await valid(await Get<OrderService>().GetOrderModel<OrderModel>("base", "eshop")));
+        async Task<bool> valid() => await Get<DeliveryServiceManager>().GetDeliveryServices(3).Single().ValidateAsync(deliveries.Instance.Model);
+        Assert.False(await valid());
         await widget.Find(".open-packeta-widget").ClickAsync(new());
         module.VerifyInvoke("afterOpen");
         var point = JsonNode.Parse("""{"id":"101","place":"Praha","name":"Pobočka Florenc","zip":"11000"}""")!.AsObject();
         await widget.InvokeAsync(() => widget.Instance.SetBranch(point));
         Assert.Equal("101 - Praha - Pobočka Florenc, 11000", widget.Find(".delivery-place").TextContent);
-        var stored = await Get<OrderService>().GetOrderModel<OrderModel>("base", "eshop");
-        Assert.Equal("101 - Praha - Pobočka Florenc, 11000", stored.DeliveryPlace);
-        Assert.True(await valid(stored));
+        Assert.True(await valid());
+        Assert.Equal("101 - Praha - Pobočka Florenc, 11000", (await Get<OrderService>().GetOrderModel<OrderModel>("base", "eshop")).DeliveryPlace);
     }
 
     [Fact]
@@ -295,7 +296,8 @@ public class FrontJobTests : ShopTest
         page.WaitForAssertion(() => Assert.Contains("Probíhá přesměrování na platební bránu za 5s", page.Markup));
         var payUrl = $"/payment/gateway/pay?code={Load(order.UUID)!.PaySystemCode}";
         Assert.Contains(payUrl, page.Markup);
-        page.WaitForAssertion(() => Assert.EndsWith(payUrl, Get<NavigationManager>().Uri), TimeSpan.FromSeconds(10));
+        for (var wait = 0; wait < 100 && !Get<NavigationManager>().Uri.EndsWith(payUrl); wait++) await Task.Delay(100);
+        Assert.EndsWith(payUrl, Get<NavigationManager>().Uri);
         var missing = Ctx.Render<OrderConversion>(p => p.Add(x => x.OrderUUID, "neni"));
         Assert.Contains("Požadovaná objednávka nebyla nalezena.", missing.Markup);
     }

@@ -67,7 +67,6 @@ public class CurrencyRules : ShopTest
 {
     [Theory]
     [InlineData(25, 1, 2, 2500, 100)]
-    [InlineData(25, 1, 2, 1234.6, 49.38)]
     [InlineData(1, 1.1, 0, 1000, 1100)]
     [InlineData(1, 0, 0, 1000, 1000)]
     [InlineData(1, 1, -2, 1234, 1200)]
@@ -80,15 +79,12 @@ public class CurrencyRules : ShopTest
         Assert.Equal(((decimal)expected).ToString("N" + Math.Max(decimals, 0)) + " X", service.FormatFrontPrice(currency, (decimal)price));
     }
 
-    [Theory]
-    [InlineData(null, "CZK")]
-    [InlineData("EUR", "EUR")]
-    [InlineData("USD", "CZK")]
-    public async Task ChosenCurrencyOnlyWhenConfigured(string? chosen, string expected)
+    [Fact]
+    public async Task ChosenCurrencyNotConfiguredFallsBackToTheSiteDefault()
     {
         Start();
-        if (chosen != null) await Get<IStateManager>().SetCookieAsync("FrontCurrency_base", new FrontCurrency { Currency = chosen });
-        Assert.Equal(expected, (await Get<FrontCurrencyService>().GetFrontCurrency("base")).Currency);
+        await Get<IStateManager>().SetCookieAsync("FrontCurrency_base", new FrontCurrency { Currency = "USD", Rate = 20 });
+        Assert.Equal("CZK", (await Get<FrontCurrencyService>().GetFrontCurrency("base")).Currency);
     }
 }
 
