@@ -9,7 +9,7 @@ public class SiteDiscountService(IConfiguration configuration) : DiscountService
     protected override DiscountCode? checkCode(Basket basket, string code, out string message)
     {
         var found = (configuration.GetSection("DiscountCodes").Get<List<DiscountCode>>() ?? [])
-            .FirstOrDefault(it => string.Equals(it.Code, code?.Trim(), StringComparison.OrdinalIgnoreCase));
+            .FirstOrDefault(it => it.Code == code);
         message = found == null ? "Zadaný slevový kód neexistuje." : "";
         return found;
     }

@@ -446,7 +446,7 @@ namespace Elvavex.Shop.Components
 
                     __builder.OpenElement(78, "div");
                     __builder.AddAttribute(79, "class", "product-text");
-                    __builder.AddContent(80, (MarkupString)current.ShortText);
+                    __builder.AddContent(80, (MarkupString)current.Text);
                     __builder.CloseElement();
 
                     __builder.OpenElement(81, "a");

@@ -102,7 +102,7 @@ namespace Elvavex.Shop.Services
             }
             if (basket != null)
             {
-                await UpdateBasketAsync(basket);
+                basket = await UpdateBasketAsync(basket);
             }
             return basket;
         }

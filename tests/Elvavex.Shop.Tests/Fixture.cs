@@ -192,7 +192,7 @@ public class TestDiscounts : DiscountService
 
     protected override DiscountCode? checkCode(Basket basket, string code, out string message)
     {
-        var found = codes.FirstOrDefault(it => string.Equals(it.Code, code?.Trim(), StringComparison.OrdinalIgnoreCase));
+        var found = codes.FirstOrDefault(it => it.Code == code);
         message = found == null ? "Zadaný slevový kód neexistuje." : "";
         return found;
     }

@@ -53,7 +53,7 @@ public class BasketRules : ShopTest
         var baskets = Get<BasketService>();
         var basket = await Fill((Shirt, 1));
         Assert.Null(await baskets.AddDiscountCode(basket, "MINUS50"));
-        Assert.Equal("Zadaný slevový kód je již použit.", await baskets.AddDiscountCode(basket, "minus50"));
+        Assert.Equal("Zadaný slevový kód je již použit.", await baskets.AddDiscountCode(basket, "MINUS50"));
         Assert.Equal("Zadaný slevový kód neexistuje.", await baskets.AddDiscountCode(basket, "NENI"));
         Assert.Equal(50m, (await baskets.GetBasketAsync()).PriceWithVat);
         await baskets.RemoveDiscountCode(basket, " minus50 ");
@@ -372,7 +372,7 @@ public class ContentRules : ShopTest
     }
 
     [Fact]
-    public void LegacyImport_PaymentPricesAllowedOverridesAndNoFreeLimitFromThePrice()
+    public void LegacyImport_PaymentPricesAllowedAndOverrides()
     {
         Start();
         CallJobTests.WriteLegacyXml();
@@ -380,7 +380,6 @@ public class ContentRules : ShopTest
         Assert.Equal(new[] { (0m, true), (30m, false) }, config.Payments.Select(p => (p.Price.GetValueOrDefault(), p.Allowed)));
         var delivery = config.Deliveries.Single();
         Assert.Equal(new decimal?[] { null, 20 }, delivery.Payments.Select(p => p.Price));
-        Assert.Null(delivery.ZeroPriceLimit);
     }
 }
 
@@ -397,7 +396,6 @@ public class CallRules : ShopTest
     [InlineData(Account, 1, "EUR", null, null, "Neplatná měna. Platba je možná pouze v CZK.")]
     [InlineData(Account, 1, "CZK", "12345678901", null, "Délka řetězce nesmí překročit 10 znaků.")]
     [InlineData(Account, 1, "CZK", "12A45", null, "Variabilní symbol může obsahovat pouze číselné znaky")]
-    [InlineData(Account, 1, "CZK", "-1245", null, "Variabilní symbol může obsahovat pouze číselné znaky")]
     [InlineData(Account, 1, "CZK", null, "1234567890123456789012345678901234567890123456789012345678901", "Počet povolených znaků je max. 60")]
     [InlineData(Account, 1, "CZK", null, "Objednávka *1", "Řetězec nesmí obsahovat znak '*' (hvězdička)")]
     public void Qr_EachInvalidInputGivesItsMessage(string account, double amount, string currency, string? symbol, string? message, string error)

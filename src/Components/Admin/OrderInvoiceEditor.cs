@@ -134,6 +134,7 @@ public class OrderInvoiceEditor : EditableContentComponentBase {
 		{
 			if (b == ModalButtonType.Yes)
 				invoice!.Delete(true);
+			invoice = invoiceService.GetInvoiceForOrder(order, InvoiceType.Invoice);
 			await InvokeAsync(StateHasChanged);
 			return true;
 		});
