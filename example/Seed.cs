@@ -2,6 +2,7 @@ using Elvavex.Contents;
 using Elvavex.Helpers;
 using Elvavex.Shop.Configs;
 using Elvavex.Shop.Models;
+using Elvavex.Shop.Services;
 using Elvavex.Sites;
 using Elvavex.Web.Models;
 using Elvavex.WebModules.Configs;
@@ -185,19 +186,15 @@ public static class Seed
         add("DO-003", "Plátěná taška", "Doplňky", 149, 40, ["Bílá"], [],
             "Taška z pevného plátna s dlouhými uchy. Unese i větší nákup.", "|Výprodej");
 
-        // Variants of the printed T-shirt: the product takes the lowest price and the summed stock.
+        // Variants of the printed T-shirt: the module gives the product the lowest price and the summed stock.
         var shirt = products["TR-002"];
         var variants = new[] { ("S", 349m, 5m), ("M", 349m, 8m), ("L", 349m, 3m), ("XL", 379m, 2m) }.Select((v, i) => new ProductVariant
         {
             ProductUUID = shirt.UUID, Title = v.Item1, Code = "TR-002-" + v.Item1, PriceWithVat = v.Item2, Price = Math.Round(v.Item2 / 1.21m, 2),
             Amount = v.Item3, FolderName = ProductsFolder, Published = true, Sequence = i + 1,
-        }).ToList();
+        });
         foreach (var v in variants) ctx.Save(v);
-        shirt.HasVariants = true;
-        shirt.PriceWithVat = variants.Min(it => it.PriceWithVat);
-        shirt.Price = variants.Min(it => it.Price);
-        shirt.Amount = variants.Sum(it => it.Amount);
-        ctx.Save(shirt);
+        new ProductService().UpdateProductOnVariants(shirt.UUID, BaseSite);
 
         foreach (var (product, related) in new[] { ("MI-001", "TR-001"), ("MI-001", "DO-001"), ("TR-002", "TR-001"), ("BU-001", "MI-001"), ("BU-001", "DO-001"), ("TR-001", "DO-002") })
             ctx.Save(new RelatedProduct { ProductUUID = products[product].UUID, RelatedProductUUID = products[related].UUID, FolderName = ProductsFolder, Published = true });

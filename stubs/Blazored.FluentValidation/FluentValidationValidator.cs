@@ -1,7 +1,6 @@
 // Stand-in for the package Blazored.FluentValidation (not served): FluentValidation inside an EditForm.
 using System.Collections;
 using FluentValidation;
-using FluentValidation.Results;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 
@@ -34,39 +33,28 @@ public class FluentValidationValidator : ComponentBase, IDisposable
     public bool Validate()
     {
         if (context == null) return true;
-        validateModel();
+        validate(null);
         return !context.GetValidationMessages().Any();
     }
 
-    private void validationRequested(object? sender, ValidationRequestedEventArgs e) => validateModel();
-
-    private void validateModel()
-    {
-        var result = validate();
-        store!.Clear();
-        foreach (var error in result?.Errors ?? [])
-            store.Add(fieldFor(context!.Model, error.PropertyName), error.ErrorMessage);
-        context!.NotifyValidationStateChanged();
-    }
+    private void validationRequested(object? sender, ValidationRequestedEventArgs e) => validate(null);
 
     // only the changed field's messages are renewed, so untouched fields show nothing yet
-    private void fieldChanged(object? sender, FieldChangedEventArgs e)
-    {
-        var result = validate();
-        store!.Clear(e.FieldIdentifier);
-        foreach (var error in result?.Errors ?? [])
-        {
-            var field = fieldFor(context!.Model, error.PropertyName);
-            if (field.Equals(e.FieldIdentifier)) store.Add(field, error.ErrorMessage);
-        }
-        context!.NotifyValidationStateChanged();
-    }
+    private void fieldChanged(object? sender, FieldChangedEventArgs e) => validate(e.FieldIdentifier);
 
-    private ValidationResult? validate()
+    /// <summary>Renews the messages of <paramref name="only"/>, or of the whole model when null.</summary>
+    private void validate(FieldIdentifier? only)
     {
         var model = context!.Model;
         var validator = Validator ?? services.GetService(typeof(IValidator<>).MakeGenericType(model.GetType())) as IValidator;
-        return validator?.Validate(new ValidationContext<object>(model));
+        var errors = validator?.Validate(new ValidationContext<object>(model)).Errors ?? [];
+        if (only is { } changed) store!.Clear(changed); else store!.Clear();
+        foreach (var error in errors)
+        {
+            var field = fieldFor(model, error.PropertyName);
+            if (only == null || field.Equals(only.Value)) store.Add(field, error.ErrorMessage);
+        }
+        context.NotifyValidationStateChanged();
     }
 
     /// <summary>The field a path like <c>Address.Name</c> or <c>Items[0].Count</c> names: the owning object and the last name.</summary>

@@ -32,7 +32,7 @@ public abstract class ShopTest : IDisposable
     protected readonly BunitContext Ctx = new();
     readonly string folder = Path.Combine(Path.GetTempPath(), "elvavex-tests", Guid.NewGuid().ToString("N"));
     protected int HostServiceCount;
-    protected Product Jacket = null!, Shirt = null!, Hoodie = null!, Hidden = null!;
+    protected Product Jacket = null!, Shirt = null!, Hoodie = null!;
     protected ProductVariant JacketS = null!, JacketM = null!;
 
     protected ShopTest()
@@ -107,7 +107,7 @@ public abstract class ShopTest : IDisposable
         Jacket = add("BU-1", "Bunda", 1, 300, 3, "Černá", "M,L", "|Sleva");
         Shirt = add("TR-1", "Tričko", 2, 100, 5, "Bílá,Modrá", "M", "|Akce");
         Hoodie = add("MI-1", "Mikina", 3, 900, 10, "Modrá", "L");
-        Hidden = add("XX-1", "Skrytý", 0, 50, 9, "Modrá", "", published: false);
+        add("XX-1", "Skrytý", 0, 50, 9, "Modrá", "", published: false);
         ProductVariant variant(string title, int seq, decimal price, decimal amount) => new()
         {
             ProductUUID = Jacket.UUID, Title = title, Code = "BU-1-" + title, PriceWithVat = price, Price = Math.Round(price / 1.21m, 2), Amount = amount,

@@ -1,7 +1,7 @@
 // Stand-in for the CMS framework (Elvavex): admin grid of stored content (query, filter, sort, pages, check column, edit popup).
 using System.ComponentModel;
-using System.Linq.Expressions;
 using Elvavex.Contents;
+using Elvavex.Helpers;
 using Elvavex.Web.Components;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Components;
@@ -24,6 +24,14 @@ public abstract class GridColumn<T> where T : class
 public sealed class GridColumnMarker : ComponentBase
 {
     [Parameter] public object? Column { get; set; }
+
+    /// <summary>The fragment putting <paramref name="column"/> among the grid's columns.</summary>
+    internal static RenderFragment For(object column) => b =>
+    {
+        b.OpenComponent<GridColumnMarker>(0);
+        b.AddComponentParameter(1, nameof(Column), column);
+        b.CloseComponent();
+    };
 }
 
 public class FieldGridColumn<T>(EditableFieldInfo field, bool allowEdit, Func<IQueryable<T>, DbContext, ListSortDirection, IQueryable<T>>? customSort) : GridColumn<T> where T : class
@@ -152,9 +160,9 @@ public class DevContentGrid<T> : ComponentBase where T : class
             IQueryable<T> q = ctx.Set<T>();
             if (CustomFilter != null) q = CustomFilter(q, ctx);
             if (sortColumn != null)
-                q = sortColumn.CustomSort != null ? sortColumn.CustomSort(q, ctx, SortDirection) : orderBy(q, sortColumn.Field.Name!, SortDirection);
+                q = sortColumn.CustomSort != null ? sortColumn.CustomSort(q, ctx, SortDirection) : q.OrderBy(sortColumn.Field.GetProperty<T>(), SortDirection);
             else if (typeof(ContentBase).IsAssignableFrom(typeof(T)))
-                q = orderBy(q, nameof(ContentBase.UtcCreationDate), ListSortDirection.Descending);
+                q = q.OrderByDescending(it => EF.Property<DateTime>(it, nameof(ContentBase.UtcCreationDate)));
             Total = q.Count();
             var size = Math.Max(1, PageSize);
             if (PageIndex * size >= Total) PageIndex = Math.Max(0, (Total - 1) / size);
@@ -211,15 +219,6 @@ public class DevContentGrid<T> : ComponentBase where T : class
             }
             return true;
         });
-    }
-
-    static IQueryable<T> orderBy(IQueryable<T> q, string path, ListSortDirection dir)
-    {
-        var par = Expression.Parameter(typeof(T), "it");
-        Expression body = par;
-        foreach (var part in path.Split('.')) body = Expression.Property(body, part);
-        var method = typeof(Queryable).GetMethods().First(m => m.Name == (dir == ListSortDirection.Ascending ? "OrderBy" : "OrderByDescending") && m.GetParameters().Length == 2);
-        return (IQueryable<T>)method.MakeGenericMethod(typeof(T), body.Type).Invoke(null, [q, Expression.Lambda(body, par)])!;
     }
 
     /// <summary>The columns held by the Columns fragment.</summary>

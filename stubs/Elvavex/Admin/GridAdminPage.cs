@@ -64,12 +64,7 @@ public class GridAdminPage<T> : ComponentBase where T : class
         return Task.CompletedTask;
     }
 
-    protected RenderFragment CheckColumn() => b =>
-    {
-        b.OpenComponent<GridColumnMarker>(0);
-        b.AddComponentParameter(1, "Column", new CheckGridColumn<T>(PageContext));
-        b.CloseComponent();
-    };
+    protected RenderFragment CheckColumn() => GridColumnMarker.For(new CheckGridColumn<T>(PageContext));
 
     IQueryable<T> filter(IQueryable<T> q, DbContext ctx)
         => Options.FilterFunc != null && !string.IsNullOrWhiteSpace(searchString) ? Options.FilterFunc(searchString.Trim())(q, ctx) : q;
@@ -116,12 +111,8 @@ public class GridAdminPage<T> : ComponentBase where T : class
 public class WebRazorHelper
 {
     /// <summary>A grid column of the field (a click on its cell opens the edit popup when <paramref name="allowEdit"/>).</summary>
-    public RenderFragment GridColumn<T>(EditableFieldInfo field, bool allowEdit, Func<IQueryable<T>, DbContext, ListSortDirection, IQueryable<T>>? customSort) where T : class => b =>
-    {
-        b.OpenComponent<GridColumnMarker>(0);
-        b.AddComponentParameter(1, "Column", new FieldGridColumn<T>(field, allowEdit, customSort));
-        b.CloseComponent();
-    };
+    public RenderFragment GridColumn<T>(EditableFieldInfo field, bool allowEdit, Func<IQueryable<T>, DbContext, ListSortDirection, IQueryable<T>>? customSort) where T : class
+        => GridColumnMarker.For(new FieldGridColumn<T>(field, allowEdit, customSort));
 }
 
 /// <summary>Finds editables and the config types the host knows.</summary>

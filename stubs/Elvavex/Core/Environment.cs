@@ -25,14 +25,12 @@ public static class Environment
 
     public sealed class DataEnvironment
     {
-        public string DataFolder => ElvavexHost.DataFolder;
-
         /// <summary>Maps "/Cms_Data/x/y" (or "~/x/y", "x/y") to a path in the data folder.</summary>
         public string MapDataPath(string virtualPath)
         {
             var p = virtualPath.Replace('\\', '/').TrimStart('~').TrimStart('/');
             if (p.StartsWith("Cms_Data", StringComparison.OrdinalIgnoreCase)) p = p["Cms_Data".Length..].TrimStart('/');
-            return Path.GetFullPath(Path.Combine(DataFolder, p));
+            return Path.GetFullPath(Path.Combine(ElvavexHost.DataFolder, p));
         }
     }
 }

@@ -11,9 +11,6 @@ public class Breadcrumbs : ComponentBase, IDisposable
     [Inject] private NavigationService navigationService { get; set; } = null!;
     [Inject] private NavigationManager navigationManager { get; set; } = null!;
 
-    /// <summary>Text of the first link (to "/"); empty leaves it out.</summary>
-    [Parameter] public string HomeTitle { get; set; } = "Úvod";
-
     protected override void OnInitialized()
     {
         navigationService.Changed += changed;
@@ -29,16 +26,10 @@ public class Breadcrumbs : ComponentBase, IDisposable
         if (items.Count == 0) return;
         b.OpenElement(0, "nav");
         b.AddAttribute(1, "class", "breadcrumbs");
-        if (!string.IsNullOrEmpty(HomeTitle))
-        {
-            b.OpenElement(2, "a");
-            b.AddAttribute(3, "href", "/");
-            b.AddContent(4, HomeTitle);
-            b.CloseElement();
-        }
+        b.AddMarkupContent(2, "<a href=\"/\">Úvod</a>");
         for (var i = 0; i < items.Count; i++)
         {
-            if (i > 0 || !string.IsNullOrEmpty(HomeTitle)) b.AddMarkupContent(5, "<span class=\"separator\"> / </span>");
+            b.AddMarkupContent(5, "<span class=\"separator\"> / </span>");
             var item = items[i];
             if (i == items.Count - 1 || string.IsNullOrEmpty(item.Url))
             {

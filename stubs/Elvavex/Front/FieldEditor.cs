@@ -2,6 +2,7 @@
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Reflection;
+using Elvavex.Helpers;
 using Elvavex.Web.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -32,9 +33,7 @@ internal sealed class FieldEditor : ComponentBase, IDisposable
         var body = strip(property.Body);
         if (body is not MemberExpression { Member: PropertyInfo prop } member)
             throw new ArgumentException("Property expression expected: " + property);
-        var path = new List<string>();
-        for (Expression? e = member; e is MemberExpression m; e = strip(m.Expression)) path.Insert(0, m.Member.Name);
-        return (eval(member.Expression, model), prop, string.Join(".", path));
+        return (eval(member.Expression, model), prop, ReflectionHelper.GetPropertyName(property));
     }
 
     private static object? eval(Expression? e, object? root) => strip(e) switch

@@ -1,6 +1,7 @@
 // Stand-in for the CMS framework (Elvavex): base of the front (site) components.
 using System.Globalization;
 using System.Text.RegularExpressions;
+using Elvavex.Helpers;
 using Elvavex.Sites;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;
@@ -68,18 +69,11 @@ internal static class LabelFormat
         if (string.IsNullOrEmpty(text) || args == null || args.Length == 0) return text ?? "";
         return placeholder.Replace(text, m =>
         {
-            object? value;
-            var name = m.Groups[1].Value;
-            if (int.TryParse(name, out var i)) { if (i >= args.Length) return m.Value; value = args[i]; }
-            else
-            {
-                var prop = args[0]?.GetType().GetProperty(name);
-                if (prop == null) return m.Value;
-                value = prop.GetValue(args[0]);
-            }
-            return m.Groups[2].Success && value is IFormattable f
+            if (!int.TryParse(m.Groups[1].Value, out var i)) return args[0] == null ? m.Value : m.Value.FillPlaceholders(args[0]);
+            if (i >= args.Length) return m.Value;
+            return m.Groups[2].Success && args[i] is IFormattable f
                 ? f.ToString(m.Groups[2].Value, CultureInfo.CurrentCulture)
-                : Convert.ToString(value, CultureInfo.CurrentCulture) ?? "";
+                : Convert.ToString(args[i], CultureInfo.CurrentCulture) ?? "";
         });
     }
 }

@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 
 namespace Elvavex.WebModules.Components;
@@ -23,13 +22,13 @@ public class FrontComponentContentBase<TConfig, TContent> : FrontComponentConfig
     [Inject] protected NavigationService navigationService { get; set; } = null!;
     [Inject] protected ImageService imageService { get; set; } = null!;
     [Inject] protected ModuleManager moduleManager { get; set; } = null!;
-    [Inject] private IServiceProvider services { get; set; } = null!;
+    [Inject] private IHttpContextAccessor httpContextAccessor { get; set; } = null!;
 
     private ContextService? context;
     private int loadedPage = -1;
 
     /// <summary>The page's context for this component (404 message).</summary>
-    protected ContextService contextService => context ??= new ContextService(services.GetService<IHttpContextAccessor>());
+    protected ContextService contextService => context ??= new ContextService(httpContextAccessor);
 
     protected virtual PagedList<TContent> Data { get; set; } = null!;
 
@@ -73,10 +72,7 @@ public class FrontComponentContentBase<TConfig, TContent> : FrontComponentConfig
     protected virtual async Task<PagedList<TContent>> getData(Func<RepositoryDbContext, IQueryable<TContent>, IQueryable<TContent>> filter = null!, bool? filterVisibility = null, int? pageIndex = null)
     {
         using var ctx = RepositoryDbContext.Create(repositoryName);
-        var q = customizeSet(ctx, ctx.Set<TContent>(), false);
-        var folder = Config.FolderName;
-        if (!string.IsNullOrEmpty(folder)) q = q.Where(it => it.FolderName == folder);
-        if (filterVisibility ?? !isAdmin) q = q.Where(it => it.Published);
+        var q = inFolder(customizeSet(ctx, ctx.Set<TContent>(), false), filterVisibility ?? !isAdmin);
         if (filter != null) q = filter(ctx, q);
         q = await dataSort(ctx, q);
         var page = pageIndex ?? urlPage;
@@ -97,11 +93,15 @@ public class FrontComponentContentBase<TConfig, TContent> : FrontComponentConfig
         var key = frontRequestInfoService.GetRouteValue<string>(ContentUserKey);
         if (string.IsNullOrEmpty(key)) return null!;
         using var ctx = RepositoryDbContext.Create(repositoryName);
-        var q = customizeSet(ctx, ctx.Set<TContent>(), true).Where(it => it.UserKey == key);
+        return inFolder(customizeSet(ctx, ctx.Set<TContent>(), true).Where(it => it.UserKey == key), !isAdmin).FirstOrDefault()!;
+    }
+
+    /// <summary>The contents of the config's folder (any folder when it names none), only published ones when asked.</summary>
+    private IQueryable<TContent> inFolder(IQueryable<TContent> q, bool publishedOnly)
+    {
         var folder = Config.FolderName;
         if (!string.IsNullOrEmpty(folder)) q = q.Where(it => it.FolderName == folder);
-        if (!isAdmin) q = q.Where(it => it.Published);
-        return q.FirstOrDefault()!;
+        return publishedOnly ? q.Where(it => it.Published) : q;
     }
 
     protected virtual Task<TContent> initNewItem(TContent dummy, Func<TContent, TContent> init = null!) => Task.FromResult(init?.Invoke(dummy) ?? dummy);

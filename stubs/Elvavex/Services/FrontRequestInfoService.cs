@@ -11,7 +11,8 @@ public class FrontRequestInfoService(IServiceProvider provider)
     private readonly Dictionary<string, object?> values = new();
     private readonly Dictionary<string, object?> routeValues = new(StringComparer.OrdinalIgnoreCase);
 
-    private HttpContext? httpContext => ((IHttpContextAccessor?)provider.GetService(typeof(IHttpContextAccessor)))?.HttpContext;
+    private HttpContext? httpContext => httpContextOf(provider);
+    private static HttpContext? httpContextOf(IServiceProvider provider) => ((IHttpContextAccessor?)provider.GetService(typeof(IHttpContextAccessor)))?.HttpContext;
 
     public T GetValue<T>(string key, T defaultValue = default!)
         => values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
@@ -33,11 +34,12 @@ public class FrontRequestInfoService(IServiceProvider provider)
     /// <summary>The site named by the first path segment when it is stored, else site "base".</summary>
     public Site GetSite()
     {
-        var first = currentPath().Trim('/').Split('/')[0];
+        var first = CurrentPath(provider).Trim('/').Split('/')[0];
         return (first.Length > 0 ? new Site(first).AsActual(false) : null) ?? new Site("base").AsActual(false) ?? new Site("base");
     }
 
-    private string currentPath()
+    /// <summary>Path of the current page (from the navigation manager, else the request; "" without either).</summary>
+    internal static string CurrentPath(IServiceProvider provider)
     {
         var nav = (NavigationManager?)provider.GetService(typeof(NavigationManager));
         try
@@ -45,6 +47,6 @@ public class FrontRequestInfoService(IServiceProvider provider)
             if (nav != null) return new Uri(nav.Uri).AbsolutePath;
         }
         catch (InvalidOperationException) { } // navigation manager not initialized outside components
-        return httpContext?.Request.Path.Value ?? "";
+        return httpContextOf(provider)?.Request.Path.Value ?? "";
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the CMS framework (Elvavex): breadcrumb navigation of the current page.
-using Microsoft.AspNetCore.Components;
-
 namespace Elvavex.Web.Services;
 
 public record NavigationItem(string Uuid, string Title, string Url, int Level, string Type);
@@ -33,12 +31,5 @@ public class NavigationService(IServiceProvider provider)
         return Task.CompletedTask;
     }
 
-    private string currentPath()
-    {
-        try
-        {
-            return provider.GetService(typeof(NavigationManager)) is NavigationManager nav ? new Uri(nav.Uri).AbsolutePath : "";
-        }
-        catch (InvalidOperationException) { return ""; } // not initialized outside components
-    }
+    private string currentPath() => FrontRequestInfoService.CurrentPath(provider);
 }

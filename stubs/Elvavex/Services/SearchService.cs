@@ -16,8 +16,9 @@ public class SearchService
         if (filter != null) q = filter(ctx, q);
         // compared in memory: SQLite's lower() knows only ASCII letters
         var texts = new[] { "Title", "Text" }.Select(n => typeof(T).GetProperty(n)).Where(p => p?.PropertyType == typeof(string)).ToList();
+        var needle = term?.Trim();
         var found = q.OrderBy(it => it.Sequence).AsEnumerable()
-            .Where(it => string.IsNullOrWhiteSpace(term) || texts.Any(p => (p!.GetValue(it) as string)?.Contains(term.Trim(), StringComparison.CurrentCultureIgnoreCase) == true))
+            .Where(it => string.IsNullOrEmpty(needle) || texts.Any(p => (p!.GetValue(it) as string)?.Contains(needle, StringComparison.CurrentCultureIgnoreCase) == true))
             .ToList();
         return Task.FromResult(new PagedList<T>(found.Skip(Math.Max(page, 0) * PageSize).Take(PageSize), page, PageSize, found.Count));
     }

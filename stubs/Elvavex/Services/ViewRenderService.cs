@@ -1,6 +1,5 @@
 // Stand-in for the CMS framework (Elvavex): renders stored view templates with the model's placeholders.
 using System.Net;
-using System.Text.RegularExpressions;
 using Elvavex.Helpers;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Components;
@@ -15,12 +14,10 @@ public interface IViewRenderService
 
 public class ViewRenderService : IViewRenderService
 {
-    private static readonly Regex placeholder = new(@"\{([A-Za-z_][\w\.]*)(?::([^{}]*))?\}");
-
     /// <summary>The view's markup with {Property} placeholders filled (HTML-encoded); nothing for a missing view.</summary>
     public Task<RenderFragment> RenderAsFragmentAsync<T>(TemplateView? view, T model)
     {
-        var markup = view == null ? "" : placeholder.Replace(view.Text ?? "", m => WebUtility.HtmlEncode(m.Value.FillPlaceholders(model)));
+        var markup = view == null ? "" : view.Text.FillPlaceholders(model, WebUtility.HtmlEncode);
         return Task.FromResult<RenderFragment>(b => b.AddMarkupContent(0, markup));
     }
 }

@@ -43,9 +43,8 @@ public class ModuleConfigBase : IPersistable
         var stored = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)) as JsonObject ?? new() : new JsonObject();
         foreach (var (key, value) in JsonSerializer.SerializeToNode(this, GetType(), JsonOptions)!.AsObject())
             stored[key] = value?.DeepClone();
-        var types = stored[TypesKey] as JsonArray ?? new JsonArray();
+        if (stored[TypesKey] is not JsonArray types) stored[TypesKey] = types = new JsonArray();
         if (!types.Any(t => t?.GetValue<string>() == GetType().Name)) types.Add(GetType().Name);
-        stored[TypesKey] = types.DeepClone();
         File.WriteAllText(file, stored.ToJsonString(JsonOptions));
         return true;
     }

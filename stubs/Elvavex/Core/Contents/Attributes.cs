@@ -33,13 +33,11 @@ public class ForeignKeyAttribute(string keyProperty) : Attribute
 public class Schema
 {
     public string Name { get; set; } = "";
-    public int Version { get; set; }
-    public Type ContentType { get; set; } = typeof(object);
 
     public static Schema For(Type type)
     {
         var a = type.GetCustomAttribute<SchemaAttribute>();
         var name = a?.Name ?? (type.GetConstructor(Type.EmptyTypes) != null && Activator.CreateInstance(type) is ContentBase c ? c.SchemaName : type.Name);
-        return new Schema { Name = name, Version = a?.Version ?? 1, ContentType = type };
+        return new Schema { Name = name };
     }
 }

@@ -39,7 +39,7 @@ public class DefaultContentBuilder<T> : IContentBuilder<T> where T : ContentBase
             {
                 if (fk != null) b.HasMany(item, p.Name).WithOne().HasForeignKey(fk.KeyProperty).IsRequired(false);
             }
-            else if (type != typeof(string) && type != typeof(byte[]) && (type.IsInterface || typeof(IEnumerable).IsAssignableFrom(type) || type.IsClass))
+            else if (type != typeof(byte[]) && (type.IsInterface || typeof(IEnumerable).IsAssignableFrom(type) || type.IsClass))
                 b.Ignore(p.Name); // dictionaries, interfaces and other objects are not columns
         }
     }

@@ -49,8 +49,7 @@ public class SystemFieldsAddVersionUpgrade(int fromVersion, int toVersion)
 }
 
 /// <summary>A repository: a set of tables "{Name}.{schema}" in the data file.</summary>
-public class Repository(string name) : Elvavex.Helpers.IPersistable
+public class Repository(string name)
 {
     public string Name { get; } = name;
-    object? Elvavex.Helpers.IPersistable.LoadActual() => this;
 }

@@ -23,8 +23,6 @@ public class PagedList<T> : IEnumerable<T>
     public int PageSize { get; }
     public int TotalCount { get; }
     public int PageCount => PageSize > 0 ? (TotalCount + PageSize - 1) / PageSize : (TotalCount > 0 ? 1 : 0);
-    public bool HasPreviousPage => PageIndex > 0;
-    public bool HasNextPage => PageIndex + 1 < PageCount;
 
     public IEnumerator<T> GetEnumerator() => Items.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -38,13 +38,12 @@ public class RepositoryDbContext : DbContext
         var ctx = new RepositoryDbContext(repository);
         var key = ctx.RepositoryName + "|" + ctx.ModelVersion + "|" + ElvavexHost.DataFolder;
         lock (ensured)
-            if (!ensured.Contains(key)) { ctx.createMissingTables(); ensured.Add(key); }
+            if (!ensured.Contains(key)) { Directory.CreateDirectory(ElvavexHost.DataFolder); ctx.createMissingTables(); ensured.Add(key); }
         return ctx;
     }
 
     protected override void OnConfiguring(DbContextOptionsBuilder options)
     {
-        Directory.CreateDirectory(ElvavexHost.DataFolder);
         // Keys are not enforced: content refers to other content loosely, as in the CMS.
         options.UseSqlite($"Data Source={Path.Combine(ElvavexHost.DataFolder, "data.db")};Foreign Keys=False")
             .ReplaceService<IModelCacheKeyFactory, CacheKeyFactory>()
@@ -94,7 +93,8 @@ public class RepositoryDbContext : DbContext
         entry.State = exists(entity.GetType(), uuid) ? EntityState.Modified : EntityState.Added;
     }
 
-    private bool exists(Type type, string uuid) => (bool)existsMethod.MakeGenericMethod(type).Invoke(this, [uuid, null])!;
+    /// <summary>Whether content of the type with the UUID is stored; with <paramref name="userKey"/>: whether other content has that key.</summary>
+    private bool exists(Type type, string uuid, string? userKey = null) => (bool)existsMethod.MakeGenericMethod(type).Invoke(this, [uuid, userKey])!;
     private static readonly MethodInfo existsMethod = typeof(RepositoryDbContext).GetMethod(nameof(existsOf), BindingFlags.NonPublic | BindingFlags.Instance)!;
     private bool existsOf<T>(string uuid, string? userKey) where T : ContentBase
         => userKey == null ? Set<T>().AsNoTracking().Any(it => it.UUID == uuid) : Set<T>().AsNoTracking().Any(it => it.UserKey == userKey && it.UUID != uuid);
@@ -118,7 +118,7 @@ public class RepositoryDbContext : DbContext
         var baseKey = StringHelper.FormatAsClassname(c.GetPropertyValue<object>(attr.PropertyName)?.ToString() ?? "");
         if (baseKey == "") baseKey = c.UUID;
         var key = baseKey;
-        for (int n = 2; (bool)existsMethod.MakeGenericMethod(c.GetType()).Invoke(this, [c.UUID, key])!; n++) key = baseKey + "-" + n;
+        for (int n = 2; exists(c.GetType(), c.UUID, key); n++) key = baseKey + "-" + n;
         c.UserKey = key;
     }
 

@@ -29,19 +29,24 @@ public static class StringHelper
 
     private static readonly Regex placeholder = new(@"\{([A-Za-z_][\w\.]*)(?::([^{}]*))?\}");
 
-    /// <summary>Fills {Property}, {Nested.Property} and {Property:format} from the model; unknown names stay as written.</summary>
-    public static string FillPlaceholders(this string? format, object? model)
-        => placeholder.Replace(format ?? "", m =>
+    /// <summary>
+    /// Fills {Property}, {Nested.Property} and {Property:format} from the model; unknown names stay as written.
+    /// <paramref name="encode"/> (e.g. HTML encoding) is applied to each filled placeholder.
+    /// </summary>
+    public static string FillPlaceholders(this string? format, object? model, Func<string, string>? encode = null)
+        => placeholder.Replace(format ?? "", m => encode == null ? fill(m, model) : encode(fill(m, model)));
+
+    private static string fill(Match m, object? model)
+    {
+        object? value = model;
+        foreach (var name in m.Groups[1].Value.Split('.'))
         {
-            object? value = model;
-            foreach (var name in m.Groups[1].Value.Split('.'))
-            {
-                if (value == null) break;
-                if (value is IDictionary d) { value = d.Contains(name) ? d[name] : null; continue; }
-                var p = value.GetType().GetProperty(name);
-                if (p == null) return m.Value;
-                value = p.GetValue(value);
-            }
-            return value is IFormattable f && m.Groups[2].Success ? f.ToString(m.Groups[2].Value, CultureInfo.CurrentCulture) : Convert.ToString(value, CultureInfo.CurrentCulture) ?? "";
-        });
+            if (value == null) break;
+            if (value is IDictionary d) { value = d.Contains(name) ? d[name] : null; continue; }
+            var p = value.GetType().GetProperty(name);
+            if (p == null) return m.Value;
+            value = p.GetValue(value);
+        }
+        return value is IFormattable f && m.Groups[2].Success ? f.ToString(m.Groups[2].Value, CultureInfo.CurrentCulture) : Convert.ToString(value, CultureInfo.CurrentCulture) ?? "";
+    }
 }
