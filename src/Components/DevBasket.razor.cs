@@ -148,7 +148,7 @@ public class DevBasket : FrontComponentConfigBase<BasketConfig>, IHandle<BasketU
             {
                 // The returned basket is not stored in Model.Basket here, unlike in RemoveItem;
                 // the redraw below shows whatever Model.Basket holds after the service call.
-                var basket = await basketService.ChangeItem(Model.Basket, item.UUID, item.Count + change);
+                var basket = await basketService.ChangeItem(Model.Basket, item.UUID, item.Count + change, item.VariantUUID);
             }
             catch (Exception ex)
             {

@@ -27,7 +27,7 @@ public class AdminJobTests : ShopTest
     public async Task A1_OrdersList_ColumnsSearchDateStatePageSizeAndSortByName()
     {
         Start();
-        var eva = await SavedOrder("Eva", "Adamová", "eva@example.com");
+        var eva = await SavedOrder("Šárka", "Adamová", "eva@example.com");
         await SavedOrder("Jan", "Novák", "jan@example.com");
         await Get<OrderService>().ChangeOrderStateAsync(eva, "Dokončená", false);
         var page = adminPage("eshop-objednavky");
@@ -42,8 +42,8 @@ public class AdminJobTests : ShopTest
         foreach (var column in new[] { "Stav objednávky", "Číslo", "Datum", "Jméno", "E-mail", "Telefon", "Vybraná doprava", "Vybraná platba", "Cena celkem", "Doklady" })
             Assert.Contains(column, head);
         Assert.Contains("Osobní odběr", page.Find("tbody tr").TextContent);
-        await filter("input[name=search]", "novák", ".search-box button");
-        Assert.Equal(["jan"], rows());
+        await filter("input[name=search]", "šárka", ".search-box button");
+        Assert.Equal(["eva"], rows());
         await filter("input[name=search]", "EVA@EXAMPLE", ".search-box button");
         Assert.Equal(["eva"], rows());
         await filter("input[name=search]", "", ".search-box button");
@@ -107,6 +107,7 @@ public class AdminJobTests : ShopTest
         Invoice stored() => Get<InvoiceService>().GetInvoiceForOrder(order, InvoiceType.Invoice)!;
         await page.Find(".invoice-create").ClickAsync(new());
         Assert.Equal("F" + DateTime.Now.ToString("yy") + "00001", page.Find(".invoice-info span").TextContent);
+        Assert.Equal((DateTime.Today, DateTime.Today.AddDays(15)), (stored().Date.GetValueOrDefault(), stored().PurgeDate.GetValueOrDefault()));
         await page.Find(".order-invoice .field-PurgeDate input").ChangeAsync(new ChangeEventArgs { Value = "2030-01-31" });
         Assert.Equal(new DateTime(2030, 1, 31), stored().PurgeDate);
         await page.Find(".invoice-print").ClickAsync(new());

@@ -47,8 +47,10 @@ public class CallJobTests : ShopTest
         WriteLegacyXml();
         var config = Get<OrderService>().GetConfig("legacy", "eshop");
         Assert.Equal(["Převodem", "Dobírka"], config.Payments.Select(p => p.Title));
+        Assert.Equal(new[] { (0m, true), (30m, false) }, config.Payments.Select(p => (p.Price.GetValueOrDefault(), p.Allowed)));
         var delivery = Assert.Single(config.Deliveries);
         Assert.Equal((5, "PPL", 99m), (delivery.Id, delivery.Title, delivery.Price.GetValueOrDefault()));
+        Assert.Equal(new decimal?[] { null, 20 }, delivery.Payments.Select(p => p.Price));
         var saved = new OrderConfig { SiteName = "legacy", ModuleKey = "eshop" }.AsActual(false);
         Assert.Equal([1, 2], saved!.Deliveries.Single().Payments.Select(p => p.PaymentId));
     }

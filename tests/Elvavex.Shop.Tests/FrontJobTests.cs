@@ -119,17 +119,18 @@ public class FrontJobTests : ShopTest
     public async Task F6_Basket_PricesCountsRemoveTotalsAndEmpty()
     {
         Start();
-        await Fill((Shirt, 2), (Hoodie, 1));
+        await Fill((Shirt, 2));
+        await Get<BasketService>().AddToBasketAsync(await Get<BasketService>().GetBasketAsync(), Jacket.UUID, 1, JacketS.UUID);
         var basket = render<DevBasket>();
         Assert.Equal(2, basket.FindAll(".basketItem").Count);
-        Assert.Contains($"{1100:N0},- Kč", basket.Find(".basket-overall").TextContent);
+        Assert.Contains($"{500:N0},- Kč", basket.Find(".basket-overall").TextContent);
         await basket.FindAll(".spin-up")[0].ClickAsync(new());
         await basket.FindAll(".pocet-ks")[1].ChangeAsync(new ChangeEventArgs { Value = "2" });
         await basket.FindAll(".spin-down")[1].ClickAsync(new());
         await basket.FindAll(".pocet-ks")[0].ChangeAsync(new ChangeEventArgs { Value = "9" });
         Assert.Equal("Pro objednání není dostatečný počet na skladě.", LastMessage?.Message);
-        Assert.Equal([3m, 1m], (await Get<BasketService>().GetBasketAsync()).Items.Select(i => i.Count));
-        Assert.Contains($"{1200:N0},- Kč", basket.Find(".basket-overall").TextContent);
+        Assert.Equal([(3m, null), (1m, JacketS.UUID)], (await Get<BasketService>().GetBasketAsync()).Items.Select(i => (i.Count, i.VariantUUID)));
+        Assert.Contains($"{600:N0},- Kč", basket.Find(".basket-overall").TextContent);
         foreach (var _ in new[] { 1, 2 })
         {
             await basket.FindAll(".remove button")[0].ClickAsync(new());

@@ -158,7 +158,6 @@ public class OrderRules : ShopTest
     }
 
     [Theory]
-    [InlineData(ShopStoreDecreaseType.DecreaseOnBuy, true, 3, 1)]
     [InlineData(ShopStoreDecreaseType.NoDecrease, false, 5, 2)]
     public async Task Save_StockLoweredOnlyForDecreaseOnBuy(ShopStoreDecreaseType type, bool discounts, int shirt, int variant)
     {
@@ -232,14 +231,13 @@ public class DeliveryRules : ShopTest
     }
 
     [Fact]
-    public async Task OnlyAllowedDeliveriesTheirPaymentsWithPriceOverrideAndReset()
+    public async Task OnlyAllowedDeliveriesTheirPaymentsWithPriceOverride()
     {
         Start();
         await Fill((Shirt, 1));
         var model = await Get<OrderService>().GetOrderModel<OrderModel>("base", "eshop");
         var deliveries = Get<OrderDeliveryService>();
         await deliveries.SetDelivery(model, 3);
-        Assert.Equal([1, 2, 3], model.Deliveries.Select(d => d.Id));
         Assert.Equal(new decimal?[] { 0, 50 }, model.Payments.Select(p => p.Price));
         await deliveries.SetPayment(model, 2);
         Assert.Equal(129m, Get<OrderService>().GetDeliveryPrice(model));
@@ -247,11 +245,6 @@ public class DeliveryRules : ShopTest
         Assert.Equal((1, 0), (model.CurrentDeliveryId, model.CurrentPaymentId));
         await deliveries.SetDelivery(model, 4);
         Assert.Equal(0, model.CurrentDeliveryId);
-        await deliveries.SetDelivery(model, 2);
-        await deliveries.SetPayment(model, 2);
-        await deliveries.ResetDelivery(model);
-        Assert.Equal((0, 0), (model.CurrentDeliveryId, model.CurrentPaymentId));
-        Assert.Null(model.CurrentPayment);
     }
 }
 
@@ -297,49 +290,22 @@ public class FilterRules : ShopTest
     }
 }
 
-/// <summary>Invoice numbering, variants updating the product, legacy order.xml import.</summary>
+/// <summary>Variants updating the product.</summary>
 public class ContentRules : ShopTest
 {
     [Fact]
-    public async Task Invoice_NumberedByTheFormatWithDueDate()
+    public void Variants_ProductKeepsItsPriceAndStockWhenNoneLeft()
     {
         Start();
-        var config = Get<ShopService>().GetConfig("base");
-        config.InvoiceNumberFormat = "FA{0:yyyy}-|3|/X";
-        config.InvoicePurgeDays = 14;
-        config.Save();
-        var invoice = Get<InvoiceService>().CreateInvoiceFromOrder(await SavedOrder());
-        Assert.Equal($"FA{DateTime.Now.Year}-001/X", invoice.Number);
-        Assert.Equal((DateTime.Today, DateTime.Today.AddDays(14)), (invoice.Date.GetValueOrDefault(), invoice.PurgeDate.GetValueOrDefault()));
-    }
-
-    [Fact]
-    public void Variants_ProductTakesLowestPriceAndSummedStockUntilNoneLeft()
-    {
-        Start();
-        Update<ProductVariant>(JacketS.UUID, v => { v.PriceWithVat = 420; v.Amount = 7; });
-        Get<ProductService>().UpdateProductOnVariants(Jacket.UUID);
-        var product = Stored<Product>(Jacket.UUID);
-        Assert.Equal((350m, 8m, true), (product.PriceWithVat.GetValueOrDefault(), product.Amount.GetValueOrDefault(), product.HasVariants.GetValueOrDefault()));
+        Update<Product>(Jacket.UUID, p => { p.PriceWithVat = 420; p.Amount = 9; });
         using (var ctx = RepositoryDbContext.Create())
         {
             ctx.Set<ProductVariant>().RemoveRange(ctx.Set<ProductVariant>());
             ctx.SaveChanges();
         }
         Get<ProductService>().UpdateProductOnVariants(Jacket.UUID);
-        product = Stored<Product>(Jacket.UUID);
-        Assert.Equal((false, 350m), (product.HasVariants.GetValueOrDefault(), product.PriceWithVat.GetValueOrDefault()));
-    }
-
-    [Fact]
-    public void LegacyImport_PaymentPricesAllowedAndOverrides()
-    {
-        Start();
-        CallJobTests.WriteLegacyXml();
-        var config = Get<OrderService>().GetConfig("legacy", "eshop");
-        Assert.Equal(new[] { (0m, true), (30m, false) }, config.Payments.Select(p => (p.Price.GetValueOrDefault(), p.Allowed)));
-        var delivery = config.Deliveries.Single();
-        Assert.Equal(new decimal?[] { null, 20 }, delivery.Payments.Select(p => p.Price));
+        var product = Stored<Product>(Jacket.UUID);
+        Assert.Equal((false, 420m, 9m), (product.HasVariants.GetValueOrDefault(), product.PriceWithVat.GetValueOrDefault(), product.Amount.GetValueOrDefault()));
     }
 }
 

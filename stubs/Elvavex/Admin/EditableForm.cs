@@ -47,7 +47,9 @@ public class EditableForm : ComponentBase
     async Task save()
     {
         message = error = null;
-        var missing = fields.Where(f => f.NotNullMessage != null && string.IsNullOrWhiteSpace(f.GetValue(Context.Target)?.ToString())).Select(f => f.NotNullMessage).ToList();
+        bool empty(EditableFieldInfo f) => string.IsNullOrWhiteSpace(f.GetValue(Context.Target)?.ToString());
+        var missing = fields.Where(f => f.NotNullMessage != null && empty(f)).Select(f => f.NotNullMessage)
+            .Concat(fields.Where(f => f.Lookup?.Invoke().AllowNull == false && empty(f)).Select(f => $"Pole '{f.Title}' je povinné.")).ToList();
         if (missing.Count > 0) { error = string.Join(" ", missing); return; }
         try
         {

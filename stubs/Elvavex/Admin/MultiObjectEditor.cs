@@ -65,7 +65,7 @@ public class MultiObjectEditor<TItem> : ComponentBase where TItem : class
     async Task saved()
     {
         editingSaved = true;
-        if (editing?.Target is TItem item && parentList is IList list && !list.Contains(item) && Options.OnGetData == null) list.Add(item);
+        if (editing?.Target is TItem item && parentList is IList list && !list.Cast<object>().Any(it => it == item || it is ContentBase c && c.UUID == (item as ContentBase)?.UUID) && Options.OnGetData == null) list.Add(item);
         await reload();
     }
 

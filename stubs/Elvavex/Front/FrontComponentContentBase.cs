@@ -59,12 +59,19 @@ public class FrontComponentContentBase<TConfig, TContent> : FrontComponentConfig
     {
         if (urlPage == loadedPage) return;
         loadedPage = urlPage;
-        await InvokeAsync(Reload);
+        await InvokeAsync(() => load(null));
     }
 
+    /// <summary>Reloads after the module's filter or sort changed: the list starts again at its first page.</summary>
     public async Task Reload()
     {
-        Data = await getData();
+        if (urlPage != 0) { loadedPage = 0; navigationManager.NavigateTo(navigationManager.GetUriWithQueryParameter(pageParam, (int?)null)); }
+        await load(0);
+    }
+
+    private async Task load(int? pageIndex)
+    {
+        Data = await getData(pageIndex: pageIndex);
         await InvokeAsync(StateHasChanged);
     }
 

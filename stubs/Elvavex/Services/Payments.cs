@@ -6,8 +6,7 @@ namespace Elvavex.Payments;
 public enum PayState
 {
     None,
-    Pending,
-    Paid
+    Pending
 }
 
 public interface IPayOrderItem

@@ -7,7 +7,6 @@ namespace Elvavex.Contents;
 public class SchemaAttribute(string name, int version) : Attribute
 {
     public string Name { get; } = name;
-    public int Version { get; } = version;
 }
 
 /// <summary>Names the property whose value becomes the content's UserKey on save.</summary>

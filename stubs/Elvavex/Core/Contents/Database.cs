@@ -4,8 +4,6 @@ namespace Elvavex.Contents;
 /// <summary>Keeps the upgrades and scripts it is given; SQL written for SQL Server is kept, not run on SQLite.</summary>
 public interface IDatabaseHelper
 {
-    IReadOnlyList<(string Schema, SystemFieldsAddVersionUpgrade Upgrade)> SchemaUpgrades { get; }
-    IReadOnlyList<(string Schema, SqlScriptItem Item)> ScriptItems { get; }
     void AddSchemaUpgrade(string schemaName, SystemFieldsAddVersionUpgrade upgrade);
     void AddScriptItem(string schemaName, SqlScriptItem item);
 }
@@ -14,8 +12,6 @@ internal sealed class DatabaseHelper : IDatabaseHelper
 {
     private readonly List<(string, SystemFieldsAddVersionUpgrade)> upgrades = new();
     private readonly List<(string, SqlScriptItem)> scripts = new();
-    public IReadOnlyList<(string Schema, SystemFieldsAddVersionUpgrade Upgrade)> SchemaUpgrades { get { lock (upgrades) return upgrades.ToList(); } }
-    public IReadOnlyList<(string Schema, SqlScriptItem Item)> ScriptItems { get { lock (scripts) return scripts.ToList(); } }
 
     public void AddSchemaUpgrade(string schemaName, SystemFieldsAddVersionUpgrade upgrade)
     {
@@ -42,11 +38,7 @@ public class SqlScriptItem
 }
 
 /// <summary>Upgrade of a schema's system fields from one version to the next.</summary>
-public class SystemFieldsAddVersionUpgrade(int fromVersion, int toVersion)
-{
-    public int FromVersion { get; } = fromVersion;
-    public int ToVersion { get; } = toVersion;
-}
+public class SystemFieldsAddVersionUpgrade(int fromVersion, int toVersion);
 
 /// <summary>A repository: a set of tables "{Name}.{schema}" in the data file.</summary>
 public class Repository(string name)

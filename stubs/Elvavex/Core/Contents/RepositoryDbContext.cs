@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Elvavex.Helpers;
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Infrastructure;
@@ -108,9 +109,6 @@ public class RepositoryDbContext : DbContext
         return result;
     }
 
-    public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
-        => Task.FromResult(SaveChanges(acceptAllChangesOnSuccess));
-
     private void fillUserKey(ContentBase c)
     {
         var attr = c.GetType().GetCustomAttribute<UserKeyAttribute>();
@@ -175,9 +173,18 @@ public class RepositoryDbContext : DbContext
             => context is RepositoryDbContext r ? (r.RepositoryName, r.ModelVersion, designTime) : (object)(context.GetType(), designTime);
     }
 
-    /// <summary>Loaded content is no longer a dummy and knows its repository.</summary>
-    private sealed class Interceptor : IMaterializationInterceptor
+    /// <summary>Loaded content is no longer a dummy and knows its repository; lower() folds every letter, as a database server does.</summary>
+    private sealed class Interceptor : DbConnectionInterceptor, IMaterializationInterceptor
     {
+        public override void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData)
+            => ((SqliteConnection)connection).CreateFunction("lower", (string? s) => s?.ToLowerInvariant(), true);
+
+        public override Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, CancellationToken cancellationToken = default)
+        {
+            ConnectionOpened(connection, eventData);
+            return Task.CompletedTask;
+        }
+
         public object InitializedInstance(MaterializationInterceptionData data, object entity)
         {
             if (entity is ContentBase c) { c.IsDummy = false; c.Repository = ((RepositoryDbContext)data.Context).RepositoryName; }

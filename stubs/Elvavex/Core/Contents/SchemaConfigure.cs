@@ -19,9 +19,8 @@ public class SchemaConfigureService(Action<SchemaConfigureService, string> confi
     public void CheckSchema<T>(string repositoryName) where T : ContentBase => RepositoryDbContext.RegisterContentType(typeof(T));
 }
 
-/// <summary>Assemblies holding schema resources (kept; the stand-in maps schemas from the content classes).</summary>
+/// <summary>Assemblies holding schema resources (not read: the stand-in maps schemas from the content classes).</summary>
 public class SchemaResourceOptions
 {
-    public List<(Assembly Assembly, string Prefix)> Resources { get; } = new();
-    public void Add(Assembly assembly, string resourcePrefix) => Resources.Add((assembly, resourcePrefix));
+    public void Add(Assembly assembly, string resourcePrefix) { }
 }

@@ -16,7 +16,7 @@ public enum FiltrationTypes { Values, Priority }
 
 public enum ParameterFiltrationType { None, JsonValuesCheckboxes, JsonValuesRadiobox }
 
-public enum ParameterType { Text, Number, Color }
+public enum ParameterType { Text }
 
 /// <summary>A product parameter with its allowed values, one per line.</summary>
 [UserKey(nameof(Title))]
