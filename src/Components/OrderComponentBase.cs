@@ -59,7 +59,8 @@ public class OrderComponentBase<TModel> : FrontComponentConfigBase<OrderConfig>,
 				// call has not finished yet.
 				model.FrontCurrency = FrontCurrency ?? (FrontCurrency = await frontCurrencyService.GetFrontCurrency(site?.FullName));
 				await orderDeliveryService.UpdateModelDeliveries<TModel>(model, false);
-				Model = model;
+				// As for a published model: sets Model, builds its EditContext and renders.
+				await HandleAsync(new OrderUpdateEvent(model));
 				return true;
 			}
 		}

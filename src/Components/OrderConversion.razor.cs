@@ -101,9 +101,9 @@ namespace Elvavex.Shop.Components
                 builder.CloseElement();
                 builder.CloseElement();
 
-                // The payment card appears only once a gateway URL exists; inside it a non-empty
-                // payError replaces the countdown with the message and a retry button.
-                if (!string.IsNullOrWhiteSpace(payUrl))
+                // The payment card appears once a gateway URL or an error exists; inside it a
+                // non-empty payError replaces the countdown with the message and a retry button.
+                if (!string.IsNullOrWhiteSpace(payUrl) || !string.IsNullOrEmpty(payError))
                 {
                     builder.OpenElement(16, "div");
                     builder.AddAttribute(17, "class", "order-conversions-card");

@@ -78,7 +78,7 @@ namespace Elvavex.Shop.Models
         {
             // Splits on both CR and LF with empty entries removed, so CRLF, LF and blank lines all
             // work. Values are sorted by text, and a value missing from Counts gets a null count.
-            List<FilterItemValue> values = (Parameter.Values ?? "").Split(System.Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries)
+            List<FilterItemValue> values = (Parameter.Values ?? "").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
                 .Where(it => !string.IsNullOrWhiteSpace(it)).Select(it => new FilterItemValue()
                 {
                     UserKey = StringHelper.FormatAsClassname(it.ToLower()),

@@ -140,11 +140,12 @@ namespace Elvavex.Shop.Models
                     {
                         opts.OnGetFields = getVariantFields;
                         // A new variant is linked to the edited product and added to its
-                        // collection at once. Here Variants is assumed non-null, unlike
-                        // RelatedProducts below.
+                        // collection at once; as for RelatedProducts below, the list is created
+                        // on first add.
                         opts.OnNewItem = (ed, v) =>
                         {
                             v.ProductUUID = target?.UUID;
+                            target.Variants ??= new List<ProductVariant>();
                             target.Variants.Add(v);
                             return v;
                         };

@@ -233,7 +233,7 @@ namespace Elvavex.Shop.Services
             }
             basket = await UpdateBasketAsync(basket);
             await eventAggregator.PublishAsync(new BasketAddEvent(basket, product, productVariant, count));
-            return item;
+            return basket.Items.FirstOrDefault(it => it.UUID == item.UUID) ?? item;
         }
 
         public static bool VariantTitleIsFullTitle = false;
@@ -271,7 +271,13 @@ namespace Elvavex.Shop.Services
                     break;
             }
             item.Count = count;
-            item.VariantUUID = !string.IsNullOrEmpty(variantUUID) ? variantUUID : null;
+            if (!string.IsNullOrEmpty(variantUUID) && variantUUID != item.VariantUUID)
+            {
+                item.VariantUUID = variantUUID;
+                item.ProductVariant = new ProductVariant { Repository = basket.Repository, UUID = variantUUID }.AsActual(false);
+                // The price kept for discounts was the old variant's.
+                item.ItemPriceBeforeDiscount = item.ItemPriceWithVatBeforeDiscount = null;
+            }
             return UpdateBasketAsync(basket);
         }
 
@@ -347,7 +353,7 @@ namespace Elvavex.Shop.Services
             switch (Options.BasketStorageType)
             {
                 case StateStorageType.Session:
-                    foreach (var kvp in cache)
+                    foreach (var kvp in cache.ToList())
                     {
                         var basket = await stateManager.GetSessionAsync(getStorageKey(kvp.Value.BasketKey), default(Basket));
                         if (basket != null)

@@ -103,7 +103,7 @@ namespace Elvavex.Shop.Services
             return code.Type switch
             {
                 DiscountCodeType.Percentual => $"sleva {code.PercentDiscount:N0}%",
-                DiscountCodeType.Nominal => $"nominální sleva {code.NominalDiscount:N0}%",
+                DiscountCodeType.Nominal => $"nominální sleva {code.NominalDiscount:N0}",
                 _ => "",
             };
         }

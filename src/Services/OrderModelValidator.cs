@@ -20,10 +20,9 @@ public class OrderModelValidator : AbstractValidator<IOrderModel>
         RuleFor(it => it.ConditionAgreement).Equal(true).WithMessage("Souhlas je povinný");
         RuleFor(m => m.Address.Street).NotEmpty().WithMessage("Adresa je povinný údaj");
         RuleFor(m => m.Address.City).NotEmpty().WithMessage("Město je povinný údaj");
-        // The pattern has no end anchor, so "12345" and "123 45" pass, and anything after the
-        // first five digits (like "123456") passes too.
+        // "12345" and "123 45" pass; anything after the five digits (like "123456") does not.
         RuleFor(m => m.Address.PostCode).NotEmpty().WithMessage("PSČ je povinný údaj")
-                                        .Matches("^\\d{3} ?\\d{2}").WithMessage("Chybný formát PSČ");
+                                        .Matches("^\\d{3} ?\\d{2}$").WithMessage("Chybný formát PSČ");
         // Company, IČ and DIČ are checked only while UseCompanyInfo is true.
         When(m => m.UseCompanyInfo, () =>
         {
@@ -46,7 +45,7 @@ public class OrderModelValidator : AbstractValidator<IOrderModel>
             RuleFor(m => m.DeliveryAddress.Street).NotEmpty().WithMessage("Dodací adresa je povinný údaj");
             RuleFor(m => m.DeliveryAddress.City).NotEmpty().WithMessage("Město pro dodací adresu je povinný údaj");
             RuleFor(m => m.DeliveryAddress.PostCode).NotEmpty().WithMessage("PSČ pro dodací adresu je povinný údaj")
-                                                    .Matches("^\\d{3} ?\\d{2}").WithMessage("Chybný formát PSČ");
+                                                    .Matches("^\\d{3} ?\\d{2}$").WithMessage("Chybný formát PSČ");
 
             RuleFor(m => m.DeliveryAddress.Phone).Matches("^(\\+[0-9]{3})? ?[0-9]{3} ?[0-9]{3} ?[0-9]{3}$").WithMessage("Chybný formát telefonního čísla");
         });

@@ -152,10 +152,10 @@ public partial class OrderService : IStateService, IKeyService<string>, IPayOrde
                     OrderDelivery delivery = new OrderDelivery
                     {
                         Id = int.Parse(item.Attributes["Id"].Value),
-                        Title = item.Attributes["Title"].Value,
-                        Description = item.Attributes["Description"].Value,
+                        Title = item.Attributes["Title"]?.Value,
+                        Description = item.Attributes["Description"]?.Value,
                         Price = decimal.TryParse(item.Attributes["BasePrice"]?.Value, out decimal priceVal) ? priceVal : null,
-                        ZeroPriceLimit = decimal.TryParse(item.Attributes["BasePrice"]?.Value, out priceVal) ? priceVal : null,
+                        ZeroPriceLimit = decimal.TryParse(item.Attributes["ZeroPriceLimit"]?.Value, out priceVal) ? priceVal : null,
                         Allowed = bool.Parse(item.Attributes["Allowed"]?.Value ?? "true"),
                         Payments = new List<OrderDeliveryPayment>()
                     };
@@ -709,8 +709,8 @@ public partial class OrderService : IStateService, IKeyService<string>, IPayOrde
     }
 
     #region Complete service functions
-    public virtual ShopConfig GetShopConfig(string siteName, string moduleKey) => ShopService.GetConfig(siteName, null);
-    public virtual ShopConfig GetShopConfig(Order order) => ShopService.GetConfig(GetSite(order), null);
+    public virtual ShopConfig GetShopConfig(string siteName, string moduleKey) => ShopService.GetConfig(siteName, moduleKey);
+    public virtual ShopConfig GetShopConfig(Order order) => ShopService.GetConfig(GetSite(order), order.ModuleKey);
     /// <summary>
     /// An empty order site falls back to "base".
     /// </summary>

@@ -66,9 +66,8 @@ namespace Elvavex.Shop.Services
                     throw new Exception("Délka řetězce nesmí překročit 10 znaků.");
 
                 long result;
-                // Up to ten characters parsing as a long; a leading "+" or "-" also parses, so
-                // this alone does not restrict the symbol to digits.
-                if (!long.TryParse(variableSymbol, out result))
+                // Up to ten characters, digits only: no sign and no spaces.
+                if (!long.TryParse(variableSymbol, System.Globalization.NumberStyles.None, null, out result))
                     throw new Exception("Variabilní symbol může obsahovat pouze číselné znaky");
 
                 builder.Append($"*X-VS:{variableSymbol}");

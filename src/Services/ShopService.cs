@@ -32,13 +32,12 @@ namespace Elvavex.Shop.Services
         }
 
         /// <summary>
-        /// The moduleKey argument is always overwritten with the default module key, so the value
-        /// passed in is ignored.
+        /// An empty moduleKey falls back to the default module key.
         /// </summary>
         public ShopConfig GetConfig(string siteName = null, string moduleKey = null, bool saveIfEmpty = true)
         {
             siteName = siteName ?? "base";
-            moduleKey = ElvavexShopHelpers.DefaultModuleKey;
+            moduleKey = moduleKey.NullOrEmpty(ElvavexShopHelpers.DefaultModuleKey);
             ShopConfig config = new ShopConfig() { SiteName = siteName, ModuleKey = moduleKey }.AsActual();
             // When no stored config exists, a default one with four states is created and saved.
             // saveIfEmpty is not checked, so this save always happens.

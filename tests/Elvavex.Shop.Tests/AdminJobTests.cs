@@ -1,5 +1,7 @@
 using Elvavex.Web.Components.Admin;
 using AngleSharp.Dom;
+using Elvavex.Web.Models;
+using Elvavex.WebModules.Editables.Options;
 
 namespace Elvavex.Shop.Tests;
 
@@ -96,6 +98,10 @@ public class AdminJobTests : ShopTest
         Assert.Equal("Zrušená", Load(order.UUID)!.OrderState);
         Assert.Equal(5m, Stored<Product>(Shirt.UUID).Amount);
         Assert.Equal(mails + 1, Mails().Length);
+        new ShopConfig { SiteName = "base", ModuleKey = "druhy", OrderStates = [new() { Name = "Odeslaná", Title = "Odeslaná" }] }.Save();
+        Update<Order>(order.UUID, o => o.ModuleKey = "druhy");
+        await Get<OrderService>().ChangeOrderStateAsync(Load(order.UUID)!, "Odeslaná", false);
+        Assert.Equal("Odeslaná", Load(order.UUID)!.OrderState);
     }
 
     [Fact]
@@ -138,6 +144,10 @@ public class AdminJobTests : ShopTest
         await page.FindAll(".editable-form > .form-buttons button").First(b => b.TextContent == "Uložit").ClickAsync(new());
         var product = Stored<Product>(Jacket.UUID);
         Assert.Equal(("Bunda zimní", 250m, 5m), (product.Title, product.PriceWithVat.GetValueOrDefault(), product.Amount.GetValueOrDefault()));
+        var created = new Product();
+        var variants = AdminEditables.Resolve(Ctx.Services, typeof(Product)).GetFields(new EditableContext { Target = created, ForCreate = true }).Single(f => f.Name == "Variants");
+        ((MultiObjectOptions<ProductVariant>)variants.MultiObject!).OnNewItem!(null!, new ProductVariant());
+        Assert.Single(created.Variants);
     }
 
     [Fact]

@@ -13,7 +13,7 @@ public class CallJobTests : ShopTest
             <Payment Id="2" Title="Dobírka" Description="Při převzetí" BasePrice="30" Allowed="false" />
           </Payments>
           <Deliveries>
-            <Delivery Id="5" Title="PPL" Description="Kurýr" BasePrice="99">
+            <Delivery Id="5" Title="PPL" Description="Kurýr" BasePrice="99" ZeroPriceLimit="2000">
               <DeliveryPayment Payment="1" />
               <DeliveryPayment Payment="2" Price="20" />
             </Delivery>
@@ -49,7 +49,7 @@ public class CallJobTests : ShopTest
         Assert.Equal(["Převodem", "Dobírka"], config.Payments.Select(p => p.Title));
         Assert.Equal(new[] { (0m, true), (30m, false) }, config.Payments.Select(p => (p.Price.GetValueOrDefault(), p.Allowed)));
         var delivery = Assert.Single(config.Deliveries);
-        Assert.Equal((5, "PPL", 99m), (delivery.Id, delivery.Title, delivery.Price.GetValueOrDefault()));
+        Assert.Equal((5, "PPL", 99m, 2000m), (delivery.Id, delivery.Title, delivery.Price.GetValueOrDefault(), delivery.ZeroPriceLimit.GetValueOrDefault()));
         Assert.Equal(new decimal?[] { null, 20 }, delivery.Payments.Select(p => p.Price));
         var saved = new OrderConfig { SiteName = "legacy", ModuleKey = "eshop" }.AsActual(false);
         Assert.Equal([1, 2], saved!.Deliveries.Single().Payments.Select(p => p.PaymentId));

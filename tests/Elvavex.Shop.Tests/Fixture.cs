@@ -38,7 +38,7 @@ public abstract class ShopTest : IDisposable
     protected ShopTest()
         => CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 
-    protected void Start(Action<ShopOptions>? configure = null)
+    protected void Start(Action<ShopOptions>? configure = null, Action<IServiceCollection>? services = null)
     {
         Ctx.JSInterop.Mode = JSRuntimeMode.Loose;
         Ctx.Services.AddElvavexHost(folder);
@@ -53,6 +53,7 @@ public abstract class ShopTest : IDisposable
         Ctx.Services.AddGatewayPayment("gateway", 3);
         Ctx.Services.AddSingleton<IPaymentService, PlainPayment>();
         Ctx.Services.AddTransient<DiscountService, TestDiscounts>();
+        services?.Invoke(Ctx.Services);
         InvoiceService.InvoiceMail = "mail-invoice";
         ElvavexHost.Start(Ctx.Services);
         seed();
@@ -88,7 +89,7 @@ public abstract class ShopTest : IDisposable
 
         using var ctx = RepositoryDbContext.Create();
         Parameter colour = new() { Title = "Barva", Values = "Bílá\nČerná\nModrá", Published = true, Sequence = 1, FolderName = "Parameters~eshop" },
-            size = new() { Title = "Velikost", Values = "M\nL", Published = true, Sequence = 2, FolderName = "Parameters~eshop" };
+            size = new() { Title = "Velikost", Values = "M\r\nL", Published = true, Sequence = 2, FolderName = "Parameters~eshop" };
         ctx.Save(colour);
         ctx.Save(size);
         Product add(string code, string title, int seq, decimal price, decimal amount, string colours, string sizes, string? action = null, bool published = true)
@@ -206,5 +207,16 @@ public class PlainPayment : IPaymentService
     public int CompareKey(string compareTo) => string.Compare("plain", compareTo, StringComparison.OrdinalIgnoreCase);
     public bool AllowedForOrder(IPayOrder order) => false;
     public Task NewOrder(IPayOrder order, bool saveOrder = true) => Task.CompletedTask;
+    public Task<string> GetPayUrl(IPayOrder order) => Task.FromResult("");
+}
+
+/// <summary>A gateway that is down: it serves orders paid by transfer (payment 1) and its call throws.</summary>
+public class FailingPayment : IPaymentService
+{
+    public string ServiceKey => "down";
+    public int Priority => 1;
+    public int CompareKey(string compareTo) => string.Compare("down", compareTo, StringComparison.OrdinalIgnoreCase);
+    public bool AllowedForOrder(IPayOrder order) => order.PaymentId == 1;
+    public Task NewOrder(IPayOrder order, bool saveOrder = true) => throw new InvalidOperationException("brána nedostupná");
     public Task<string> GetPayUrl(IPayOrder order) => Task.FromResult("");
 }

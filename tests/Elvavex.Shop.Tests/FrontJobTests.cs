@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using Elvavex.Shop.Components.Delivery;
 using Elvavex.Shop.Controllers;
+using Elvavex.Payments;
 using Elvavex.Shop.EventBus;
 using Elvavex.Web.EventBus;
 using Microsoft.AspNetCore.Components.Web;
@@ -129,8 +130,14 @@ public class FrontJobTests : ShopTest
         await basket.FindAll(".spin-down")[1].ClickAsync(new());
         await basket.FindAll(".pocet-ks")[0].ChangeAsync(new ChangeEventArgs { Value = "9" });
         Assert.Equal("Pro objednání není dostatečný počet na skladě.", LastMessage?.Message);
-        Assert.Equal([(3m, null), (1m, JacketS.UUID)], (await Get<BasketService>().GetBasketAsync()).Items.Select(i => (i.Count, i.VariantUUID)));
+        Assert.Equal([(3m, ""), (1m, JacketS.UUID)], (await Get<BasketService>().GetBasketAsync()).Items.Select(i => (i.Count, i.VariantUUID)));
         Assert.Contains($"{600:N0},- Kč", basket.Find(".basket-overall").TextContent);
+        var baskets = Get<BasketService>();
+        var jacket = (await baskets.GetBasketAsync()).Items[1].UUID;
+        await baskets.ChangeItem(await baskets.GetBasketAsync(), jacket, 1, JacketM.UUID);
+        await baskets.ChangeItem(await baskets.GetBasketAsync(), jacket, 1);
+        var changed = (await baskets.GetBasketAsync()).Items[1];
+        Assert.Equal((JacketM.UUID, 350m), (changed.VariantUUID, changed.ItemPriceWithVat));
         foreach (var _ in new[] { 1, 2 })
         {
             await basket.FindAll(".remove button")[0].ClickAsync(new());
@@ -157,6 +164,7 @@ public class FrontJobTests : ShopTest
         Assert.Contains("180,- Kč", basket.Find(".basket-overall").TextContent);
         await add("MINUS50");
         Assert.Contains("130,- Kč", basket.Find(".basket-overall").TextContent);
+        Assert.Equal(["sleva 10%", "nominální sleva 50"], basket.FindAll(".sleva-info").Select(s => s.TextContent.Trim()));
         Assert.Equal(2, basket.FindAll(".rem-btn").Count);
         await basket.FindAll(".rem-btn")[0].ClickAsync(new());
         Assert.Equal(150m, (await Get<BasketService>().GetBasketAsync()).PriceWithVat);
@@ -215,6 +223,7 @@ public class FrontJobTests : ShopTest
         Assert.Contains("Vyberte pobočku Zásilkovny", widget.Markup);
         async Task<bool> valid() => await Get<DeliveryServiceManager>().GetDeliveryServices(3).Single().ValidateAsync(deliveries.Instance.Model);
         Assert.False(await valid());
+        Assert.DoesNotContain("Není vybrána pobočka", Ctx.Render(Get<DeliveryServiceManager>().GetDeliveryServices(3).Single().RenderService(new OrderModel { CurrentDeliveryId = 3 })).Markup);
         await widget.Find(".open-packeta-widget").ClickAsync(new());
         module.VerifyInvoke("afterOpen");
         var point = JsonNode.Parse("""{"id":"101","place":"Praha","name":"Pobočka Florenc","zip":"11000"}""")!.AsObject();
@@ -290,7 +299,7 @@ public class FrontJobTests : ShopTest
     [Fact]
     public async Task F13_Confirmation_NumberGatewayCountdownRedirectAndNotFound()
     {
-        Start();
+        Start(services: s => s.AddSingleton<IPaymentService, FailingPayment>());
         var order = await SavedOrder(payment: 3);
         var page = Ctx.Render<OrderConversion>(p => p.Add(x => x.OrderUUID, order.UUID));
         Assert.Contains($"Objednávka byla zaevidována pod číslem: {order.Number}.", page.Find(".order-conversions-txt").TextContent);
@@ -301,6 +310,10 @@ public class FrontJobTests : ShopTest
         Assert.EndsWith(payUrl, Get<NavigationManager>().Uri);
         var missing = Ctx.Render<OrderConversion>(p => p.Add(x => x.OrderUUID, "neni"));
         Assert.Contains("Požadovaná objednávka nebyla nalezena.", missing.Markup);
+        var unpaid = await SavedOrder();
+        var failed = Ctx.Render<OrderConversion>(p => p.Add(x => x.OrderUUID, unpaid.UUID));
+        failed.WaitForAssertion(() => Assert.Contains("Došlo k chybě platební brány: 'Chyba platby: brána nedostupná'", failed.Markup));
+        Assert.Contains("Znovu zaplatit", failed.Find(".order-conversions-card button").TextContent);
     }
 
     [Fact]

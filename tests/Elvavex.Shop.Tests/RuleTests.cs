@@ -31,6 +31,18 @@ public class BasketRules : ShopTest
         Assert.Equal(0m, await baskets.GetBasketCount());
     }
 
+    [Fact]
+    public async Task SessionBasketLoadedAfterAnotherWasCreated_TakesItsPlace()
+    {
+        Start(o => o.BasketStorageType = StateStorageType.Session);
+        var baskets = Get<BasketService>();
+        await baskets.GetBasketAsync();
+        var loaded = baskets.CreateEmpty();
+        await Get<IStateManager>().SetSessionAsync("basketData_eshop", loaded);
+        await Get<Elvavex.Web.EventBus.IScopedEventBus>().PublishAsync(new Elvavex.Web.Services.State.StateLoadedEvent());
+        Assert.Equal(loaded.UUID, (await baskets.GetBasketAsync()).UUID);
+    }
+
     [Theory]
     [InlineData("SLEVA10;SLEVA20", 80, 0)]
     [InlineData("MINUS20;MINUS50", 30, 70)]

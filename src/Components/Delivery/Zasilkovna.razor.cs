@@ -14,7 +14,7 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace Elvavex.Shop.Components.Delivery
 {
-    public class Zasilkovna : ComponentBase
+    public class Zasilkovna : ComponentBase, IDisposable
     {
         [Parameter]
         public ZasilkovnaDelivery Service { get; set; }
@@ -35,6 +35,7 @@ namespace Elvavex.Shop.Components.Delivery
         IJSRuntime JSRuntime {  get; set; } = null;
 
         protected bool popVisible = false;
+        DotNetObjectReference<Zasilkovna> dotNetRef;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -74,7 +75,7 @@ namespace Elvavex.Shop.Components.Delivery
 			{
 		        // JS interop is first available after the first render; the .NET reference lets
 		        // the script call back into this component.
-		        await JSModule.InvokeVoidAsync("init", Service.ApiLibraryUrl, DotNetObjectReference.Create(this));
+		        await JSModule.InvokeVoidAsync("init", Service.ApiLibraryUrl, dotNetRef ??= DotNetObjectReference.Create(this));
 		    }
 		}
         #endregion INITIALIZATION
@@ -84,7 +85,7 @@ namespace Elvavex.Shop.Components.Delivery
 			popVisible = true;
 			// The widget reports the chosen branch back through this reference by calling
 			// SetBranch.
-			await JSModule.InvokeVoidAsync("afterOpen", Service.ApiKey, Service.Options, DotNetObjectReference.Create(this));
+			await JSModule.InvokeVoidAsync("afterOpen", Service.ApiKey, Service.Options, dotNetRef ??= DotNetObjectReference.Create(this));
 		}
 
 		/// <summary>
@@ -113,5 +114,7 @@ namespace Elvavex.Shop.Components.Delivery
 				Console.Error.WriteLine("Chyba nastavení zásilkovny: " + ex.Message);
 			}
 		}
+
+		public void Dispose() => dotNetRef?.Dispose();
     }
 }

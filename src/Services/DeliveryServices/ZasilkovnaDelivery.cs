@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using Elvavex.Shop.Components.Delivery;
@@ -39,7 +40,8 @@ namespace Elvavex.Shop.Services.DeliveryServices
 
         public string ApiLibraryUrl { get; set; } = "https://widget.packeta.com/v6/www/js/library.js";
 
-        bool isValid = true;
+        // The last result per order model: one instance of this service serves every customer.
+        readonly ConditionalWeakTable<IOrderModel, StrongBox<bool>> isValid = new();
 
         public ZasilkovnaDelivery(string key) 
         {
@@ -83,9 +85,9 @@ namespace Elvavex.Shop.Services.DeliveryServices
                 builder.OpenComponent(0, comp?.GetType() ?? typeof(Zasilkovna));
                 builder.AddAttribute(1, "Service", this);
                 builder.AddAttribute(2, "Model", model);
-                // Passes the last result from ValidateAsync, which stays true until a validation
-                // fails.
-                builder.AddAttribute(3, "IsValid", isValid);
+                // Passes the model's last result from ValidateAsync, which stays true until a
+                // validation fails.
+                builder.AddAttribute(3, "IsValid", !isValid.TryGetValue(model, out var valid) || valid.Value);
                 builder.CloseComponent();
             };
         }
@@ -93,11 +95,12 @@ namespace Elvavex.Shop.Services.DeliveryServices
         public Task<bool> ValidateAsync<TModel>(TModel model) where TModel : IOrderModel
         {
             // Only the configured delivery ids require a chosen pickup place. For other ids the
-            // previous result is returned unchanged, so a failure persists. DeliveryIds must not
-            // be null here.
+            // model's previous result is returned unchanged, so a failure persists. DeliveryIds
+            // must not be null here.
+            var valid = isValid.GetValue(model, m => new StrongBox<bool>(true));
             if (DeliveryIds.Contains(model.CurrentDeliveryId))
-                isValid = !string.IsNullOrWhiteSpace(model.DeliveryPlace);
-            return Task.FromResult(isValid);
+                valid.Value = !string.IsNullOrWhiteSpace(model.DeliveryPlace);
+            return Task.FromResult(valid.Value);
         }
     }
 }
