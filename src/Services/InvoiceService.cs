@@ -35,7 +35,7 @@ public class InvoiceService(ShopService shopService, ReportService reportService
     /// </summary>
     public virtual Invoice CreateInvoiceFromOrder(Order order)
     {
-        ShopConfig cfg = shopService.GetConfig(order.OrderSite.NullOrEmpty("base"));
+        ShopConfig cfg = shopService.GetConfig(order.OrderSite.NullOrEmpty("base"), order.ModuleKey);
         string[] format = cfg.InvoiceNumberFormat.Split('|');
         DateTime now = DateTime.Now;
         Invoice invoice = new Invoice
