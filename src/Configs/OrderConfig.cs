@@ -28,8 +28,6 @@ public class OrderConfigEditable:ModuleConfigEditable<OrderConfig>
     {
         // Only the common module fields are editable; deliveries and payments are not in this
         // form.
-        List<EditableFieldInfo> fields=base.GetFields(context).ToList();
-
-        return fields;
+        return base.GetFields(context).ToList();
     }
 }

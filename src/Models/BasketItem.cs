@@ -43,9 +43,8 @@ namespace Elvavex.Shop.Models
 
                         foreach (var item in rawAttributes)
                         {
-                            if (item.Value is JsonElement)
+                            if (item.Value is JsonElement jElement)
                             {
-                                var jElement = (JsonElement)item.Value;
                                 rawAttributes[item.Key] = JsonHelper.GetValue(jElement);
                             }
                         }

@@ -94,10 +94,10 @@ namespace Elvavex.Shop.Models
 
             // The selector currently returns no items, so availability offers nothing to pick from
             // here.
-            yield return this.ContentField(it => it.Availability).WithSelectItems(((t, f, s) =>
+            yield return this.ContentField(it => it.Availability).WithSelectItems((t, f, s) =>
             {
                 return Enumerable.Empty<FieldSelectItem>();
-            }));
+            });
 
 
 
@@ -184,8 +184,7 @@ namespace Elvavex.Shop.Models
                             var productUUID = target?.UUID;
                             using (var ctx = RepositoryDbContext.Create("base"))
                             {
-                                var ret = ctx.Set<RelatedProduct>().Include(v => v.Related).Where(it => it.ProductUUID == productUUID && it.Published == true).ToList();
-                                return ret;
+                                return ctx.Set<RelatedProduct>().Include(v => v.Related).Where(it => it.ProductUUID == productUUID && it.Published == true).ToList();
                             }
                         };
                     });
@@ -236,7 +235,7 @@ namespace Elvavex.Shop.Models
                 OnGetDeleteConfirm = (m) =>
                 {
                     var it = m.GetTarget<Product>();
-                    return "Opravdu chcete odstranit produkt: '" + it.Title + $"'?";
+                    return "Opravdu chcete odstranit produkt: '" + it.Title + "'?";
                 }
             };
         }

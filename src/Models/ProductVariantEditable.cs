@@ -38,7 +38,7 @@ namespace Elvavex.Shop.Models
                 OnGetDeleteConfirm = (m) =>
                 {
                     var it = m.GetTarget<ProductVariant>();
-                    return "Opravdu chcete odstranit variantu produktu: '" + it.Title + $"'?";
+                    return "Opravdu chcete odstranit variantu produktu: '" + it.Title + "'?";
                 }
             };
         }
@@ -49,7 +49,7 @@ namespace Elvavex.Shop.Models
         /// </summary>
         public override async Task OnEvent(EditableEventArgs e)
         {
-            var target = (ProductVariant)e.Context.GetTarget<ProductVariant>();
+            var target = e.Context.GetTarget<ProductVariant>();
             switch (e.EventType)
             {
                 case EditableEventType.Post:

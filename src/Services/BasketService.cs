@@ -293,7 +293,7 @@ namespace Elvavex.Shop.Services
             }
             else
             {
-                var price = default(decimal);
+                decimal price = 0;
                 if (item.ProductVariant != null)
                 {
                     price = usePriceWithVat ? (item.ProductVariant.PriceWithVat ?? 0) : (item.ProductVariant.Price ?? 0);
@@ -311,7 +311,7 @@ namespace Elvavex.Shop.Services
 
         public virtual async Task<Basket> UpdateBasketAsync(Basket basket)
         {
-            var currency = basket.Currency ?? (basket.Currency = await frontCurrencyService.GetFrontCurrency(basket.SiteName ?? "base"));
+            basket.Currency ??= await frontCurrencyService.GetFrontCurrency(basket.SiteName ?? "base");
             foreach (var item in basket.Items)
             {
                 if (item.Basket == null) item.Basket = basket;

@@ -535,7 +535,7 @@ public partial class OrderService : IStateService, IKeyService<string>, IPayOrde
                 // decreased here only for DecreaseOnBuy.
                 foreach (BasketItem item in basket.Items)
                 {
-                    var obj = addBasketItemToOrder(ctx, order, item, cfg, repo, currency, shopOptions.StoreDecreaseType == ShopStoreDecreaseType.DecreaseOnBuy);
+                    addBasketItemToOrder(ctx, order, item, cfg, repo, currency, shopOptions.StoreDecreaseType == ShopStoreDecreaseType.DecreaseOnBuy);
                 }
                 if (opts.AfterSaveAsync != null) await opts.AfterSaveAsync(model, ctx);
 
@@ -779,12 +779,12 @@ public partial class OrderService : IStateService, IKeyService<string>, IPayOrde
         public ShopConfig Config { get; set; }
 
         /// <summary>
-        /// Opetvratello vykonavane pred samotnym ulozenim modelu
+        /// Zpetne volani vykonavane pred samotnym ulozenim modelu
         /// </summary>
         public Func<IOrderModel, RepositoryDbContext, Task> BeforeSaveAsync { get; set; } = null;
 
         /// <summary>
-        /// Opetvratello s moznosti akce po ulozeni modelu
+        /// Zpetne volani s moznosti akce po ulozeni modelu
         /// </summary>
         public Func<IOrderModel, RepositoryDbContext, Task> AfterSaveAsync { get; set; } = null;
 

@@ -66,7 +66,7 @@ public class PaymentService(IServiceProvider provider) : KeyDependencyFactory<IP
             {
                 LogHelper.LogException<PaymentService>(ex, $"Error process payment service '{s.GetType().Name}' for order '{order.Number}' : {ex.Message}");
             }
-        };
+        }
     }
 
     /// <summary>

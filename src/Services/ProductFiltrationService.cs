@@ -126,11 +126,11 @@ public partial class ProductFiltrationService
     }
     public virtual async Task<IQueryable<T>> FilterData<T>(FilterModel filterModel, IQueryable<T> query, RepositoryDbContext ctx) where T : Product
     {
-        IQueryable<T>? filteredRedults = await FilterContents<T>(filterModel, query, ctx);
+        IQueryable<T>? filteredResults = await FilterContents<T>(filterModel, query, ctx);
 
-        if (filteredRedults != null)
+        if (filteredResults != null)
         {
-            query = filteredRedults;
+            query = filteredResults;
         }
         
         return query;
@@ -188,7 +188,7 @@ public partial class ProductFiltrationService
 
                 //Count elements
                 IQueryable<ParameterValue> query;
-                if ((filteredProducts) == null) query = ctx.Set<ParameterValue>().Where(it => it.ParameterUUID == grp.Parameter.UUID && !string.IsNullOrEmpty(it.Value));
+                if (filteredProducts == null) query = ctx.Set<ParameterValue>().Where(it => it.ParameterUUID == grp.Parameter.UUID && !string.IsNullOrEmpty(it.Value));
                 else query = ctx.Set<ParameterValue>().Where(it => it.ParameterUUID == grp.Parameter.UUID && !string.IsNullOrEmpty(it.Value)).Where(it => filteredProducts.Any(p => p.UUID == it.ParentUUID));
                 var data = query.Select(it => new { it.ParameterUUID, it.Value, it.ParentUUID }).ToList();
                 // Counts distinct products per value, so a product with the same value stored

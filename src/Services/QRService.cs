@@ -65,9 +65,8 @@ namespace Elvavex.Shop.Services
                 if (variableSymbol.Length > 10)
                     throw new Exception("Délka řetězce nesmí překročit 10 znaků.");
 
-                long result;
                 // Up to ten characters, digits only: no sign and no spaces.
-                if (!long.TryParse(variableSymbol, System.Globalization.NumberStyles.None, null, out result))
+                if (!long.TryParse(variableSymbol, System.Globalization.NumberStyles.None, null, out _))
                     throw new Exception("Variabilní symbol může obsahovat pouze číselné znaky");
 
                 builder.Append($"*X-VS:{variableSymbol}");
@@ -86,8 +85,7 @@ namespace Elvavex.Shop.Services
             }
 
             // The whole string is upper-cased, message included, so its letter case is not kept.
-            var result2 = builder.ToString().ToUpper();
-            return result2;
+            return builder.ToString().ToUpper();
         }
 
         public string GenerateBasicQRPayment(QRParams qrParams, bool addDataImg = true)

@@ -37,10 +37,6 @@ public class InvoiceEditable : ContentEditable<Invoice>
 
     public override EditableOptions GetOptions(EditableContext context)
     {
-        // The cast yields null outside an admin page; ctx is unused here, so nothing depends on
-        // that.
-        AdminPageContext ctx = context.GetAdminContext() as AdminPageContext;
-
         return new EditableOptions
         {
             GridTitle = "Faktury",

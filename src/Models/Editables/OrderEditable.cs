@@ -241,9 +241,7 @@ public class OrderEditable : ContentEditable<Order>
 
     public override IEnumerable<IEditableAction> GetCustomActions(EditableContext context)
     {
-        List<IEditableAction> actions = base.GetCustomActions(context).ToList();
-
-        return actions;
+        return base.GetCustomActions(context).ToList();
     }
 
     /// <summary>

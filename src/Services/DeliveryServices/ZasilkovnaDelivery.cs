@@ -54,7 +54,6 @@ namespace Elvavex.Shop.Services.DeliveryServices
         public ZasilkovnaDelivery(string key, string apiKey, params int[] deliveryIds)
             : this(key)
         {
-            this.Key = Key;
             this.ApiKey = apiKey;
             this.DeliveryIds = deliveryIds;
             this.Options = new ZasilkovnaOptions()
