@@ -134,7 +134,6 @@ public class DevBasket : FrontComponentConfigBase<BasketConfig>, IHandle<BasketU
                 // equals the typed value again. A negative typed value returns without any change.
                 change -= (int)item.Count;
                 if ((item.Count + change) < 0) return;
-                text = null;
             }
             else return;
         }
@@ -148,7 +147,7 @@ public class DevBasket : FrontComponentConfigBase<BasketConfig>, IHandle<BasketU
             {
                 // The returned basket is not stored in Model.Basket here, unlike in RemoveItem;
                 // the redraw below shows whatever Model.Basket holds after the service call.
-                var basket = await basketService.ChangeItem(Model.Basket, item.UUID, item.Count + change, item.VariantUUID);
+                await basketService.ChangeItem(Model.Basket, item.UUID, item.Count + change, item.VariantUUID);
             }
             catch (Exception ex)
             {
@@ -173,8 +172,7 @@ public class DevBasket : FrontComponentConfigBase<BasketConfig>, IHandle<BasketU
         {
             if (b == ModalButtonType.Yes)
             {
-                var basket = await basketService.RemoveItem(Model.Basket, item.UUID);
-                Model.Basket = basket;
+                Model.Basket = await basketService.RemoveItem(Model.Basket, item.UUID);
                 await this.InvokeAsync(StateHasChanged); //changeItems
             }
             // Returning true in every case, including any answer other than Yes, which leaves the

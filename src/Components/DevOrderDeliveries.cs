@@ -38,14 +38,14 @@ namespace Elvavex.Shop.Components
                 {
                     __builder2.OpenElement(6, "div");
                     __builder2.AddAttribute(7, "class", "delivery");
-                    if (((IOrderModel)model).CurrentDelivery != null)
+                    if (model.CurrentDelivery != null)
                     {
-                        __builder2.AddContent(8, RenderItem(model, ((IOrderModel)model).CurrentDelivery, false));
+                        __builder2.AddContent(8, RenderItem(model, model.CurrentDelivery, false));
                         __builder2.OpenElement(9, "button");
                         __builder2.AddAttribute(10, "class", "reset-delivery");
                         // Only clears the chosen delivery; the full option list reappears on the
                         // next render once CurrentDelivery is null.
-                        __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, async delegate ()
+                        __builder2.AddAttribute(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async delegate ()
                         {
                             await orderDeliveryService.ResetDelivery(model);
                         }));
@@ -56,7 +56,7 @@ namespace Elvavex.Shop.Components
                     {
                         // A null Deliveries list renders no rows, leaving the box empty rather
                         // than failing.
-                        foreach (var d in ((IOrderModel)model).Deliveries ?? new List<OrderDelivery>())
+                        foreach (var d in model.Deliveries ?? new List<OrderDelivery>())
                         {
                             __builder2.AddContent(13, RenderItem(model, d, true));
                         }
@@ -88,10 +88,10 @@ namespace Elvavex.Shop.Components
                     __builder2.AddAttribute(21, "id", "del_" + d.Id);
                     // Stays ticked while the row's Id equals CurrentDeliveryId, so the shown state
                     // follows the model and not the browser's own toggle.
-                    __builder2.AddAttribute(22, "checked", ((IOrderModel)model).CurrentDeliveryId == d.Id);
+                    __builder2.AddAttribute(22, "checked", model.CurrentDeliveryId == d.Id);
                     // Each click sets this delivery through the service, even if it is already the
                     // current one; the box has no handler that unticks it.
-                    __builder2.AddAttribute(23, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object)this, async (MouseEventArgs e) =>
+                    __builder2.AddAttribute(23, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async (MouseEventArgs e) =>
                     {
                         await orderDeliveryService.SetDelivery(model, d.Id);
                     }));
@@ -103,7 +103,7 @@ namespace Elvavex.Shop.Components
                     __builder2.AddAttribute(25, "type", "checkbox");
                     __builder2.AddAttribute(26, "class", "del-check");
                     __builder2.AddAttribute(27, "id", "del_" + d.Id);
-                    __builder2.AddAttribute(28, "checked", ((IOrderModel)model).CurrentDeliveryId == d.Id);
+                    __builder2.AddAttribute(28, "checked", model.CurrentDeliveryId == d.Id);
                     // Read-only display of the chosen option; unticking it goes through the reset
                     // button instead, so this box gets no click handler.
                     __builder2.AddAttribute(29, "disabled");

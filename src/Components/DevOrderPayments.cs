@@ -5,7 +5,7 @@ namespace Elvavex.Shop.Components
     {
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
-            __builder.AddContent(0, this.RenderContent<TModel>(Model, RenderComponent(), (Microsoft.AspNetCore.Components.RenderFragment)null));
+            __builder.AddContent(0, this.RenderContent<TModel>(Model, RenderComponent(), null));
         }
         public virtual Microsoft.AspNetCore.Components.RenderFragment<TModel> RenderComponent()
         {
@@ -19,7 +19,7 @@ namespace Elvavex.Shop.Components
             __builder2.AddAttribute(2, "class", "payment-box " + (model?.CurrentDelivery==null?"payment-box-hidden":""));
             __builder2.OpenElement(3, "div");
             __builder2.AddAttribute(4, "class", "del-nadpis");
-__builder2.AddContent(5, Label($"order-payment", "Platba", "front"));
+__builder2.AddContent(5, Label("order-payment", "Platba", "front"));
             __builder2.CloseElement();
 
             if(model!=null){
@@ -36,7 +36,7 @@ __builder2.AddContent(5, Label($"order-payment", "Platba", "front"));
             __builder2.AddAttribute(11, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async ()=>{
             await orderDeliveryService.ResetPayment(model);
             }));
-__builder2.AddContent(12, Label($"order-change-payment", "Změnit vybranou platbu", "front"));
+__builder2.AddContent(12, Label("order-change-payment", "Změnit vybranou platbu", "front"));
             __builder2.CloseElement();
 }else{
                 foreach(var d in model.Payments){__builder2.AddContent(13, RenderItem(model, d, true));
@@ -47,7 +47,7 @@ __builder2.AddContent(12, Label($"order-change-payment", "Změnit vybranou platb
 }else{
             __builder2.OpenElement(15, "div");
             __builder2.AddAttribute(16, "class", "payment-no-delivery");
-__builder2.AddContent(17, Label($"order-choose-delivery-first", "Nejprve zvolte dopravu.", "front"));
+__builder2.AddContent(17, Label("order-choose-delivery-first", "Nejprve zvolte dopravu.", "front"));
             __builder2.CloseElement();
 }
 }else{

@@ -206,9 +206,8 @@ public class DevOrderPersonalData<TModel> : OrderComponentBase<TModel>, IDevComp
                                     __builder3.AddContent(77, RenderField((m) => m.Address.PostCode, "PSČ:", "postcode", "address-"));
                                     __builder3.CloseElement();
                                     // The validator decides whether the company option exists at
-                                    // all. The bool is boxed to object to fit the expression type
-                                    // RenderField expects.
-                                    if (ModelValidator.RenderField<TModel>((m) => (object)m.UseCompanyInfo))
+                                    // all.
+                                    if (ModelValidator.RenderField<TModel>((m) => m.UseCompanyInfo))
                                     {
                                         __builder3.OpenElement(78, "div");
                                         __builder3.AddAttribute(79, "class", "order-box-selection order-box-selection-company");
@@ -248,7 +247,7 @@ public class DevOrderPersonalData<TModel> : OrderComponentBase<TModel>, IDevComp
                                     // Same pattern as the company option: the validator decides if
                                     // the choice is offered, and the checkbox only toggles
                                     // visibility.
-                                    if (ModelValidator.RenderField<TModel>((m) => (object)m.UseDeliveryAddress))
+                                    if (ModelValidator.RenderField<TModel>((m) => m.UseDeliveryAddress))
                                     {
                                         __builder3.OpenElement(99, "div");
                                         __builder3.AddAttribute(100, "class", "order-box-selection order-box-selection-delivery");

@@ -154,7 +154,7 @@ namespace Elvavex.Shop.Components
                             // the form. The captured reference is written to
                             // FluentValidationValidator on every render.
                             __builder3.AddComponentParameter(45, "DisableAssemblyScanning", true);
-                            __builder3.AddComponentParameter(46, "Validator", (FluentValidation.IValidator)ModelValidator);
+                            __builder3.AddComponentParameter(46, "Validator", ModelValidator);
                             __builder3.AddComponentReferenceCapture(47, value => FluentValidationValidator = (Blazored.FluentValidation.FluentValidationValidator)value);
                             __builder3.CloseComponent();
                             __builder3.AddMarkupContent(48, "\r\n");
@@ -163,7 +163,7 @@ namespace Elvavex.Shop.Components
                             __builder3.AddMarkupContent(50, "\r\n");
                             // This checkbox is bound to ConditionAgreement, which the validator
                             // and the summary above report on.
-                            __builder3.AddContent(51, RenderField(m => ((IOrderModel)m).ConditionAgreement, "Souhlasím s obchodními podmínkami", "", "", FieldEditorType.Checkbox, false));
+                            __builder3.AddContent(51, RenderField(m => m.ConditionAgreement, "Souhlasím s obchodními podmínkami", "", "", FieldEditorType.Checkbox, false));
                             __builder3.AddMarkupContent(52, "\r\n");
                             __builder3.OpenElement(53, "a");
                             __builder3.AddAttribute(54, "href", "/nakupni-kosik");
@@ -178,7 +178,7 @@ namespace Elvavex.Shop.Components
                             // delivery set but no payment gives true, so the button stays
                             // disabled.
                             __builder3.AddAttribute(60, "disabled", !(!Processing && model.CurrentDelivery is not null) || model.CurrentPayment is null);
-                            __builder3.AddAttribute(61, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(() => FinishOrder())));
+                            __builder3.AddAttribute(61, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => FinishOrder()));
                             __builder3.AddContent(62, Label("order-finish", "Dokončit nákup", "front"));
                             __builder3.CloseElement();
                         };
@@ -235,7 +235,7 @@ namespace Elvavex.Shop.Components
                 __builder2.OpenElement(79, "div");
                 __builder2.AddAttribute(80, "class", "kosik-produkt-nazev");
                 __builder2.OpenElement(81, "a");
-                __builder2.AddAttribute(82, "href", (object)model.BasketModel.ProductConfig.GetUrl(p, site));
+                __builder2.AddAttribute(82, "href", model.BasketModel.ProductConfig.GetUrl(p, site));
                 __builder2.AddContent(83, basketService.GetItemFullTitle(item));
                 __builder2.CloseElement();
                 __builder2.CloseElement();

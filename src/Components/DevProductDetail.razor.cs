@@ -69,7 +69,7 @@ namespace Elvavex.Shop.Components
 
             // Rendering is suppressed while the state below is assembled. One render is requested
             // at the end instead of several partial ones.
-            using (var lbe = withoutRender())
+            using (withoutRender())
             {
                 await base.OnInitializedAsync();
 
@@ -260,7 +260,7 @@ namespace Elvavex.Shop.Components
 
                 var basket = await basketService.GetBasketAsync();
 
-                var item = await basketService.AddToBasketAsync(basket, product.UUID, amount, variant?.UUID);
+                await basketService.AddToBasketAsync(basket, product.UUID, amount, variant?.UUID);
 
                 // The counter is reset only after a successful add. On failure the typed amount
                 // stays.
@@ -364,7 +364,7 @@ namespace Elvavex.Shop.Components
                         __builder.OpenElement(37, "div");
                         __builder.AddAttribute(38, "class", "detail-varianta");
                         __builder.OpenElement(39, "select");
-                        __builder.AddAttribute(40, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, new Func<ChangeEventArgs, Task>(selectVariant)));
+                        __builder.AddAttribute(40, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, selectVariant));
 
                         // The placeholder option appears only while no variant is selected. After
                         // initialisation that happens only if selection was cleared.
@@ -435,7 +435,7 @@ namespace Elvavex.Shop.Components
                     __builder.AddAttribute(72, "class", "tobasket-btn");
                     __builder.AddAttribute(73, "value", "PŘIDAT DO KOŠÍKU");
                     // This starts AddToBasket with the current amount and variant.
-                    __builder.AddAttribute(74, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(AddToBasket)));
+                    __builder.AddAttribute(74, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddToBasket));
                     __builder.CloseElement();
                     __builder.AddMarkupContent(75, "<div class=\"cl\"></div>");
                     __builder.CloseElement();

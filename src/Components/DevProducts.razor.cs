@@ -106,10 +106,8 @@ namespace Elvavex.Shop.Components
                          builder.CloseElement();
                      }
 
-                     var indx = -1;
                      foreach (var item in model.Items!)
                      {
-                         indx++;
                          builder.AddContent(11, itemRenderer(item));
                      }
                      builder.AddContent(12, Paging(model.Items!, "pages-products"));
@@ -124,7 +122,6 @@ namespace Elvavex.Shop.Components
                  }
                  else
                  {
-                     model?.ToString();
                      builder.AddMarkupContent(14, "<div class=\"loading\"></div>");
                  }
              };
@@ -162,16 +159,16 @@ namespace Elvavex.Shop.Components
                 __builder2.AddAttribute(26, "class", "product-item-info");
                 __builder2.OpenElement(27, "div");
                 __builder2.AddAttribute(28, "class", "product-sticks");
-                foreach (var ProductAction in ProductEditable.ProductActions)
+                foreach (var action in ProductEditable.ProductActions)
                 {
 
                     // A label is shown when ProductAction contains "|" followed by the action
                     // name. For example, "|Sale|New" shows both "Sale" and "New".
-                    if ((obj.ProductAction ?? "").Contains("|" + ProductAction))
+                    if ((obj.ProductAction ?? "").Contains("|" + action))
                     {
                         __builder2.OpenElement(29, "div");
-                        __builder2.AddAttribute(30, "class", ProductAction.FormatAsClassname());
-                        __builder2.AddContent(31, ProductAction);
+                        __builder2.AddAttribute(30, "class", action.FormatAsClassname());
+                        __builder2.AddContent(31, action);
                         __builder2.CloseElement();
                     }
                 }
@@ -215,7 +212,7 @@ namespace Elvavex.Shop.Components
         }
         #endregion
 
-        #region Ovverides
+        #region Overrides
         /// <inheritdoc />
         protected override string getContentImage(Product content) => content.Image;
         /// <inheritdoc />
@@ -231,9 +228,7 @@ namespace Elvavex.Shop.Components
         protected override ItemEditButtons getItemEditButtons(Product item)
         {
             // Every product item gets the edit, delete and export buttons, whatever the item is.
-            var btns = (ItemEditButtons)(ItemEditButtons.Edit | ItemEditButtons.Delete | ItemEditButtons.Export);
-
-            return btns;
+            return ItemEditButtons.Edit | ItemEditButtons.Delete | ItemEditButtons.Export;
         }
         /// <inheritdoc />
 
@@ -249,7 +244,7 @@ namespace Elvavex.Shop.Components
         protected override async Task OnInitializedAsync()
         {
             // Block rendering until initialized
-            using (var renderBlocking = withoutRender())
+            using (withoutRender())
             {
                 EditTitle = "Produkt";
                 // Name in menu
@@ -260,7 +255,7 @@ namespace Elvavex.Shop.Components
                 // the interactive render on the same sort and filter the prerender used.
                 if (!restoreDataFromPrerender())
                 {
-                    selectedSort = await productFiltrationService.GetSortModel(getSortKey()) as SortModel;
+                    selectedSort = await productFiltrationService.GetSortModel(getSortKey());
                     selectedFilter = await productFiltrationService.GetFilterModel(getFilterKey());
                 }
                 // Event pools
@@ -286,7 +281,6 @@ namespace Elvavex.Shop.Components
             // sort.
             q = productFiltrationService.SortData(selectedSort, q, ctx) ?? await base.dataSort(ctx, q);
 
-            var sql = SqlHelpers.GetSql(q);
             return q;
         }
         /// <inheritdoc />

@@ -163,7 +163,7 @@ public class OrderComponentBase<TModel> : FrontComponentConfigBase<OrderConfig>,
 			// order saving
 			try
 			{
-				var o = await orderService.SaveNewOrder(model);
+				await orderService.SaveNewOrder(model);
 				if (!string.IsNullOrWhiteSpace(model.MessageAfterSave))
 				{ 
 					// When a follow-up message exists, the customer is redirected only after the

@@ -119,7 +119,7 @@ namespace Elvavex.Shop.Components
                         builder.OpenElement(23, "button");
                         // The retry button runs checkPayment again, which clears the error and, on
                         // success, restarts the full countdown.
-                        builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, mt));
+                        builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, retryPayment));
                         builder.OpenComponent<DevLabel>(25);
                         builder.AddComponentParameter(26, "Name", "PaymentRetry");
                         builder.AddComponentParameter(27, "Category", "front");
@@ -142,7 +142,7 @@ namespace Elvavex.Shop.Components
                 }
 
                 builder.OpenElement(34, "a");
-                builder.AddAttribute(35, "href", (MarkupString)ReturnUrl);
+                builder.AddAttribute(35, "href", ReturnUrl);
                 builder.AddAttribute(36, "class", "back-web");
                 builder.AddContent(37, RawLabelString("Zpět na hlavní stránku", "front", true));
                 builder.CloseElement();
@@ -259,7 +259,7 @@ namespace Elvavex.Shop.Components
 		    base.Dispose();
 	    }
 
-        private async Task mt(MouseEventArgs e)
+        private async Task retryPayment(MouseEventArgs e)
         {
             await checkPayment();
         }

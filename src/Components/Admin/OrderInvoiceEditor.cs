@@ -72,8 +72,7 @@ public class OrderInvoiceEditor : EditableContentComponentBase {
 	/// </summary>
 	protected virtual async Task invoiceChange()
 	{
-		RepositoryDbContext rep;
-		using (rep = RepositoryDbContext.Create(invoice!.Repository!))
+		using (var rep = RepositoryDbContext.Create(invoice!.Repository!))
 		{
 			rep.Save(invoice, true);
 		}
